@@ -22,7 +22,7 @@ public class DebugDisplay : MonoBehaviour {
         if(fpsCounter != null) {
             // Oculus reports the app framerate itself; other platforms show the smoothed value,
             // which only LateUpdate updates, and only on Daydream.
-            if(Metro2.PlatformSettings.instance.platform == Metro2.Platform.Oculus) {
+            if(Metro2.PlatformSettings.instance.platform == Metro2.Platform.GearVR) {
                 fpsCounter.text = (int)OVRPlugin.GetAppFramerate() + "FPS";
             } else {
                 fpsCounter.text = (int)fps + "FPS";

@@ -3,6 +3,12 @@ using UnityEngine;
 
 namespace Metro2
 {
+    public enum GraphicsQuality
+    {
+        High,
+        Low
+    }
+
     /// <summary>
     /// Applies the saved graphics setting once at Awake. Changing the preference later has no
     /// effect until this component's scene is loaded again.

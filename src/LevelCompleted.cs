@@ -227,7 +227,7 @@ namespace Metro2
             // On GearVR, a connected left remote takes precedence over a right one. If neither is
             // connected, the code falls back to "Touch" and shows the gaze crosshair. The switch
             // runs only on change, so recentering happens once per switch.
-            if(PlatformSettings.instance.platform == Daydream.Platform.GearVR)
+            if(PlatformSettings.instance.platform == Platform.GearVR)
             {
                 if(daydreamController != null)
                 {
@@ -306,7 +306,7 @@ namespace Metro2
         {
             // The default is a gaze ray from the camera. It is kept for GearVR Touch mode.
             Ray ray = new Ray(Camera.main.transform.position, Camera.main.transform.forward);
-            if (PlatformSettings.instance.platform == Daydream.Platform.GearVR)
+            if (PlatformSettings.instance.platform == Platform.GearVR)
             {
                 if (currentController == ControllerType.GearVrLeft)
                 {
@@ -368,7 +368,7 @@ namespace Metro2
                 return;
             }
 
-            if (PlatformSettings.instance.platform == Daydream.Platform.GearVR)
+            if (PlatformSettings.instance.platform == Platform.GearVR)
             {
                 if (currentController == ControllerType.Touch)
                 {

@@ -118,7 +118,7 @@ namespace Metro2 {
             // On Gear the left remote wins over the right, and with neither connected it falls
             // back to the gaze crosshair ("Touch"). Objects are toggled and the remote recentred
             // only when the type changes, not every frame.
-            if(PlatformSettings.instance.platform == Platform.Gear) {
+            if(PlatformSettings.instance.platform == Platform.GearVR) {
                 // Disable daydream controller
                 if(daydreamController != null) daydreamController.SetActive(false);
                 if(daydreamMessage != null) daydreamMessage.SetActive(false);
@@ -171,7 +171,7 @@ namespace Metro2 {
         /// </summary>
         void UpdatePointer() {
             Ray ray = new Ray(Camera.main.transform.position, Camera.main.transform.forward);
-            if(PlatformSettings.instance.platform == Platform.Gear) {
+            if(PlatformSettings.instance.platform == Platform.GearVR) {
                 if(currentController == Controller.ControllerType.GearVrLeft) {
                     ray = leftController.GetPointer();
                 } else if(currentController == Controller.ControllerType.GearVrRight) {
@@ -211,7 +211,7 @@ namespace Metro2 {
         void UpdateClick() {
             // Clicks are ignored while a load is pending or the headset is off.
             if(loading || !hmdMounted) return;
-            if(PlatformSettings.instance.platform == Platform.Gear) {
+            if(PlatformSettings.instance.platform == Platform.GearVR) {
                 // Gaze accepts only Button.One; remotes also accept the index trigger.
                 if(currentController == Controller.ControllerType.Touch) {
                     if(OVRInput.GetDown(OVRInput.Button.One, OVRInput.Controller.Active)) {

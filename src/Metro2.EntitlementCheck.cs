@@ -3,7 +3,7 @@ using UnityEngine;
 namespace Metro2
 {
     /// <summary>
-    /// On OQUEST, checks store ownership once. On failure it shows a message and quits 5 s later.
+    /// On GearVR, checks store ownership once. On failure it shows a message and quits 5 s later.
     /// </summary>
     public class EntitlementCheck : MonoBehaviour
     {
@@ -14,7 +14,7 @@ namespace Metro2
         {
             entitlementMsg.SetActive(false);
 
-            if (PlatformSettings.instance.platform == PlatformName.OQUEST)
+            if (PlatformSettings.instance.platform == Platform.GearVR)
             {
                 // Passes by default when the platform core is already initialized, which assumes
                 // an earlier check already ran. The flag stays false until the async callback

@@ -3,6 +3,12 @@ using Metro2.Controller;
 
 namespace Metro2
 {
+    public enum Platform
+    {
+        Daydream,
+        GearVR
+    }
+
     /// <summary>
     /// Fixes the headset platform in Awake and destroys the objects listed for the other platform.
     /// </summary>

@@ -99,7 +99,7 @@ namespace Metro2
             }
         }
 
-        public GameObject InstantiateObject(GameObject prefab, Vector3 position, Quaternion rotation, Transform parent)
+        public GameObject InstantiateObject(GameObject prefab, Vector3 position, Quaternion rotation, Transform parent = null)
         {
             if(disablePool)
             {

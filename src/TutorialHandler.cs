@@ -1,6 +1,6 @@
 using UnityEngine;
 using Metro2.Controller;
-using Metro2.Enemy;
+using Metro2.Enemies;
 using System.Collections.Generic;
 
 namespace Metro2

@@ -4,6 +4,11 @@ using System.Collections.Generic;
 
 using UnityEngine.UI;
 
+public enum UIEffectTypes
+{
+    FadeInOut
+}
+
 /// <summary>
 /// Named fade curve; the curve value is used directly as alpha and its last key time sets the fade
 /// duration.

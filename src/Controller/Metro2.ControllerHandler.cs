@@ -4,6 +4,16 @@ using UnityEngine;
 
 namespace Metro2.Controller
 {
+    public enum ControllerType
+    {
+        Touch,
+        GearVrLeft,
+        GearVrRight,
+        DaydreamLeft,
+        DaydreamRight,
+        Gamepad
+    }
+
     /// <summary>
     /// Central input hub: picks the active controller each frame, rewires the device events to its
     /// own handlers and re-raises them as game actions. Consumers subscribe here and never to the
@@ -79,7 +89,7 @@ namespace Metro2.Controller
         /// </summary>
         private void Init()
         {
-            if (PlatformSettings.instance.platform == PlatformName.OQUEST)
+            if (PlatformSettings.instance.platform == Platform.GearVR)
             {
                 if (OVRInput.IsControllerConnected(OVRInput.Controller.LTrackedRemote))
                 {
@@ -185,11 +195,11 @@ namespace Metro2.Controller
 
         /// <summary>
         /// Polls every frame. Left remote wins over right when both report connected. With no
-        /// remote, the touchpad is the fallback, but only on OQUEST.
+        /// remote, the touchpad is the fallback, but only on GearVR.
         /// </summary>
         private void Update()
         {
-            if (PlatformSettings.instance.platform == PlatformName.OQUEST)
+            if (PlatformSettings.instance.platform == Platform.GearVR)
             {
                 if (OVRInput.IsControllerConnected(OVRInput.Controller.LTrackedRemote))
                 {
@@ -437,7 +447,7 @@ namespace Metro2.Controller
         /// </summary>
         private void SetController(bool init)
         {
-            if (PlatformSettings.instance.platform == PlatformName.OQUEST)
+            if (PlatformSettings.instance.platform == Platform.GearVR)
             {
                 if (currentController == ControllerType.Touch)
                 {

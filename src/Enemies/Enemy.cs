@@ -3,6 +3,15 @@ using UnityEngine.AI;
 using System.Collections.Generic;
 
 namespace Metro2.Enemies {
+    public enum EnemyStates {
+        Idle,
+        Patrol,
+        Chase,
+        Attack,
+        Destroy,
+        Pause
+    }
+
     /// <summary>
     /// Base enemy state machine. State changes go through SetState, which ignores repeats and never
     /// leaves Destroy.

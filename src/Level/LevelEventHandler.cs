@@ -112,7 +112,7 @@ namespace Metro2.Level
 
         public void SetInputState(bool enable)
         {
-            GlobalEventsAndFlags.instance.InputEnabled = enable;
+            LevelManager.instance.playersHandler.SetInputState(enable);
         }
 
         public void StartPlayerPositionChange(Transform newPosition, string fadeType)

@@ -3,6 +3,15 @@ using System.Collections.Generic;
 
 namespace Metro2.Player
 {
+	public enum CarState
+	{
+		Idle,
+		Pause,
+		Accelerate,
+		Break,
+		Crash
+	}
+
 	public class CarHandler : MonoBehaviour
 	{
 		#region Serialize Fields

@@ -34,7 +34,7 @@ namespace Metro2.Player
 		public virtual void EnableCrosshair()
 		{
 			// Gamepad players get no crosshair; hideHUD overrides to hidden either way.
-			if (Controller.ControllerHandler.instance.currentController == Controller.Controller.Gamepad)
+			if (Controller.ControllerHandler.instance.currentController == Controller.ControllerType.Gamepad)
 			{
 				desiredTransparency = 0f;
 			}

@@ -5,6 +5,14 @@ using UnityEngine.UI;
 
 namespace Metro2.Player
 {
+	public enum ExecutionSwipeDirection
+	{
+		Up,
+		Down,
+		Left,
+		Right
+	}
+
 	/// <summary>
 	/// Shows a swipe prompt in one random direction while the camera is aimed at an enemy that has
 	/// an execution available and is within its execution range; swiping that way executes the

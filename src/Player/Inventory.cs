@@ -3,6 +3,15 @@ using UnityEngine;
 
 namespace Metro2.Player
 {
+	public enum WeaponTypes
+	{
+		None,
+		Pistol,
+		Carbine,
+		Shotgun,
+		GrenadeLauncher
+	}
+
 	[Serializable]
 	public class WeaponData
 	{

@@ -369,10 +369,10 @@ namespace Metro2.Player
         // Check if the weapon change is allowed
         private bool CheckWeaponChange(WeaponTypes newWeapon)
         {
-            // The weapon HUD being off blocks switching only on a TouchPad controller or while
+            // The weapon HUD being off blocks switching only on a Touch controller or while
             // level completion is enabled.
             if (!GlobalEventsAndFlags.instance.WeaponHudEnabled &&
-                (ControllerHandler.instance.currentController == ControllerTypes.TouchPad || GlobalEventsAndFlags.instance.LevelCompletionEnabled)) 
+                (ControllerHandler.instance.currentController == ControllerType.Touch || GlobalEventsAndFlags.instance.LevelCompletionEnabled)) 
             { return false; }
             if (changeInProgress) { return false; }
             // Choosing the weapon already held does nothing. Forced calls bypass this check.

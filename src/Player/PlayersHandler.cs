@@ -6,6 +6,12 @@ using Metro2.Controller;
 
 namespace Metro2.Player
 {
+    public enum PlayerState
+    {
+        Player,
+        ActionPLayer
+    }
+
     public class PlayersHandler : MonoBehaviour 
     {
         public GameObject touchController;

@@ -19,6 +19,11 @@ namespace Metro2.Player {
     /// covered.
     /// </summary>
     public class ScreenOverlayHandler : MonoBehaviour {
+        public enum FadeScreenArg {
+            FadeIn,
+            FadeOut
+        }
+
         [SerializeField]
         private float startIntensity;
         [SerializeField]

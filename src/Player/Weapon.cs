@@ -189,8 +189,8 @@ namespace Metro2.Player {
             }
             AnimatorStateInfo stateInfo = animator.GetCurrentAnimatorStateInfo(0);
             // Reload is refused when the magazine is full, the weapon is busy, no spare ammo
-            // remains, or a HUD is open on daydream.
-            if (((GlobalEventsAndFlags.instance.WeaponHudEnabled || GlobalEventsAndFlags.instance.ExecutionHUDEnabled) && ControllerHandler.instance.currentController == VRController.daydream) ||
+            // remains, or a HUD is open on the touchpad.
+            if (((GlobalEventsAndFlags.instance.WeaponHudEnabled || GlobalEventsAndFlags.instance.ExecutionHUDEnabled) && ControllerHandler.instance.currentController == ControllerType.Touch) ||
                 weaponData.magazine == weaponData.magazineSize || !stateInfo.IsName("Idle") || weaponData.ammo <= 0) {
                 return;
             }
@@ -217,15 +217,15 @@ namespace Metro2.Player {
             muzzleFlash.Play();
             currentAccuracy -= accuracyFireEffect;
             currentAccuracy = Mathf.Clamp(currentAccuracy, 0f, 1f);
-            // Spread is capped at half accuracy, and only applies on daydream, where aim follows
+            // Spread is capped at half accuracy, and only applies on the touchpad, where aim follows
             // the head; other controllers aim from the muzzle without drift.
             float pelletAcc = Mathf.Clamp(currentAccuracy, 0.5f, 1f);
-            if (ControllerHandler.instance.currentController != VRController.daydream) {
+            if (ControllerHandler.instance.currentController != ControllerType.Touch) {
                 pelletAcc = 1f;
             }
             for (int i = 0; i < pelletCount; i++) {
                 Ray ray = new Ray(weaponCamera.transform.position, weaponCamera.transform.forward);
-                if (ControllerHandler.instance.currentController != VRController.daydream) {
+                if (ControllerHandler.instance.currentController != ControllerType.Touch) {
                     ray = new Ray(muzzle.position, muzzle.forward);
                 }
                 RaycastHit hit;

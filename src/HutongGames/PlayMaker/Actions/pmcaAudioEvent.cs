@@ -2,6 +2,15 @@ using HutongGames.PlayMaker;
 
 namespace HutongGames.PlayMaker.Actions
 {
+	public enum AudioEvent
+	{
+		Play,
+		PlayOneShot,
+		Pause,
+		Resume,
+		Stop
+	}
+
 	/// <summary>
 	/// Sends one command to AudioHandler for the named bank unit; runs once, or every frame when
 	/// everyFrame is set.
