@@ -29,8 +29,15 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>An animator controller asset; what its states do is the host's part.</summary>
+    public class RuntimeAnimatorController : Object
+    {
+    }
+
     public class Animator : Behaviour
     {
+        public RuntimeAnimatorController runtimeAnimatorController;
+
         // Lists rather than dictionaries, so that Instantiate gives each copy its own.
         private List<string> boolsOn = new List<string>();
         private List<string> triggersSet = new List<string>();

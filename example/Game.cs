@@ -1,0 +1,69 @@
+// The example's game: registers a builder for every scene the code loads by name, attaches the
+// host's animator controllers, prints what the game does, and starts in the logo scene.
+using System.Collections.Generic;
+using System.IO;
+using Metro2.Enemies;
+using UnityEngine;
+
+namespace Metro2.Example
+{
+    public static class Game
+    {
+        public const string LogoScene = "Logo";
+        public static TextWriter output = TextWriter.Null;
+        private static bool attached;
+        private static readonly HashSet<Enemy> killed = new HashSet<Enemy>();
+
+        /// <summary>Registers the scenes, puts the devices in their starting state and loads the logo scene.</summary>
+        public static void Start(TextWriter writer, string firstScene = LogoScene)
+        {
+            output = writer ?? TextWriter.Null;
+            if (!attached)
+            {
+                attached = true;
+                AnimatorController.Attach();
+                EngineHost.Reported += Print;
+                EngineHost.FrameEnded += ReportKills;
+                Scenes.Register();
+            }
+            killed.Clear();
+            GvrControllerInput.Reset();
+            GvrControllerInput.State = GvrConnectionState.Connected;
+            GvrSettings.Handedness = GvrSettings.UserPrefsHandedness.Right;
+            GvrPermissionsRequester.Reset();
+            OVRInput.Reset();
+            EngineHost.Start(firstScene);
+        }
+
+        private static void Print(string kind, Object source, string detail)
+        {
+            switch (kind)
+            {
+                case "scene":
+                    output.WriteLine("== scene " + detail);
+                    break;
+                case "text":
+                    output.WriteLine("[text] " + source.name + ": " + detail.Replace("\n", " / "));
+                    break;
+                case "sound":
+                case "video":
+                    output.WriteLine("[" + kind + "] " + detail + " (" + source.name + ")");
+                    break;
+                case "animator":
+                    break;
+                default:
+                    output.WriteLine("[" + kind + "] " + detail);
+                    break;
+            }
+        }
+
+        private static void ReportKills()
+        {
+            foreach (Enemy enemy in Object.FindObjectsOfType<Enemy>())
+            {
+                if (Build.Get<EnemyStates>(enemy, "state") == EnemyStates.Destroy && killed.Add(enemy))
+                    output.WriteLine("[killed] " + enemy.name);
+            }
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Metro2.Example
+{
+    public static partial class Scenes
+    {
+    }
+}
