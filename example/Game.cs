@@ -10,6 +10,8 @@ namespace Metro2.Example
     public static class Game
     {
         public const string LogoScene = "Logo";
+        public const int PlayerLayer = 8;
+        public const int ExecutionLayer = 9;
         public static TextWriter output = TextWriter.Null;
         private static bool attached;
         private static readonly HashSet<Enemy> killed = new HashSet<Enemy>();
@@ -21,6 +23,8 @@ namespace Metro2.Example
             if (!attached)
             {
                 attached = true;
+                LayerMask.layers["Player"] = 8;
+                LayerMask.layers["Execution"] = 9;
                 AnimatorController.Attach();
                 EngineHost.Reported += Print;
                 EngineHost.FrameEnded += ReportKills;
