@@ -9,13 +9,85 @@ namespace Metro2.Tests
     {
         private static MenuItem Item(string name)
         {
-            return Play.Find<MenuItem>(i => i.itemName == name);
+            // The menu's own list holds the hidden items too.
+            return Build.Get<System.Collections.Generic.List<MenuItem>>(Play.Find<MainMenu>(), "menuItems").Find(i => i.itemName == name);
         }
 
         private static void Click(string item)
         {
             Play.AimAt(Item(item).gameObject);
             Play.Do("click", "wait 1.1");
+        }
+
+        private static void InMenu(params (string key, int value)[] prefs)
+        {
+            Play.Start(Scenes.Menu, prefs);
+            Play.GrantStorage();
+            Play.Do("wait 1");
+        }
+
+        private static string MissionShown()
+        {
+            return Build.Get<Text>(Play.Find<MenuDocumentHandler>(), "missionText").text;
+        }
+
+        [Fact]
+        public void TheLogoLoadsTheMenuOnceStorageIsGrantedAndStaysOnADenial()
+        {
+            Play.Start(Game.LogoScene);
+            Play.Do("permission deny", "wait 2.2", "click", "wait 3");
+            Assert.Equal(Game.LogoScene, EngineHost.sceneName);
+            Play.Start(Game.LogoScene);
+            Play.Do("permission grant", "wait 2.2", "click", "wait 2");
+            Assert.Equal(Scenes.Menu, EngineHost.sceneName);
+            Play.NoErrors();
+        }
+
+        [Fact]
+        public void TheFirstStartAsksTheModeThenTheDifficultyThenOpensTheMenu()
+        {
+            InMenu();
+            Assert.False(Item("Play").gameObject.activeInHierarchy);
+            Assert.False(Item("EasyDiff").gameObject.activeInHierarchy);
+            Click("ComfortMode");
+            Assert.Equal(1, PlayerPrefs.GetInt("Mode", -1));
+            Assert.False(Item("ComfortMode").gameObject.activeInHierarchy);
+            Click("EasyDiff");
+            Assert.Equal(1, PlayerPrefs.GetInt("Difficulty", -1));
+            Assert.Equal(0, PlayerPrefs.GetInt("FirstStart", -1));
+            Play.Do("wait 4");
+            Assert.True(Item("Play").gameObject.activeInHierarchy);
+            Assert.Equal("Mission 1", MissionShown());
+            Play.NoErrors();
+        }
+
+        [Fact]
+        public void TheMissionBrowserShowsOnlyUnlockedMissionsAndPlayLoadsTheSelectedOne()
+        {
+            InMenu(("FirstStart", 0));
+            Play.Do("wait 4");
+            Assert.False(Item("Next").gameObject.activeInHierarchy);
+            InMenu(("FirstStart", 0), ("UnlockedLevel", 1));
+            Play.Do("wait 4");
+            Assert.False(Item("Previous").gameObject.activeInHierarchy);
+            Click("Next");
+            Assert.Equal("Mission 2", MissionShown());
+            Assert.False(Item("Next").gameObject.activeInHierarchy);
+            Click("Play");
+            Play.Do("wait 7");
+            Assert.Equal(Scenes.Levels[1], EngineHost.sceneName);
+            Play.NoErrors();
+        }
+
+        [Fact]
+        public void FiveQuickDevModeClicksUnlockEveryLevel()
+        {
+            InMenu(("FirstStart", 0));
+            Play.AimAt(Item("DevMode").gameObject);
+            Play.Do("click", "click", "click", "click", "click", "wait 0.1");
+            Assert.Equal(1, PlayerPrefs.GetInt("DevMode", -1));
+            Assert.Equal(10, PlayerPrefs.GetInt("UnlockedLevel", -1));
+            Assert.Equal(Scenes.Menu, EngineHost.sceneName);
         }
 
         [Fact]
