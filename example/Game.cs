@@ -54,6 +54,7 @@ namespace Metro2.Example
                     output.WriteLine("[" + kind + "] " + detail + " (" + source.name + ")");
                     break;
                 case "animator":
+                case "android":
                     break;
                 default:
                     output.WriteLine("[" + kind + "] " + detail);

@@ -73,8 +73,9 @@ namespace Metro2.Controller
         /// </summary>
         [Header("Debug")] public ControllerType newController;
         /// <summary>
-        /// False until the first frame in Update finds the controller already matching
-        /// currentController; that path subscribes with init true.
+        /// False until the first subscription: either a switch in Update, or the first frame
+        /// finding the controller already matching currentController, which subscribes with init
+        /// true.
         /// </summary>
         private bool inited;
 
@@ -447,6 +448,7 @@ namespace Metro2.Controller
         /// </summary>
         private void SetController(bool init)
         {
+            inited = true;
             if (PlatformSettings.instance.platform == Platform.GearVR)
             {
                 if (currentController == ControllerType.Touch)

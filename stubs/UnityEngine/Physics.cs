@@ -196,22 +196,20 @@ namespace UnityEngine
             {
                 if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0)
                     continue;
-                // Nearest entry point of the ray into the sphere; a ray starting inside hits at once.
+                // Nearest entry point of the ray into the sphere; a ray starting inside misses it.
                 Vector3 toCenter = c.Center - ray.origin;
                 float r = c.Radius;
                 float along = Vector3.Dot(toCenter, ray.direction);
                 float missSqr = toCenter.sqrMagnitude - along * along;
-                if (missSqr > r * r)
+                if (missSqr > r * r || toCenter.sqrMagnitude <= r * r)
                     continue;
                 float t = along - Mathf.Sqrt(r * r - missSqr);
-                if (toCenter.sqrMagnitude <= r * r)
-                    t = 0f;
                 if (t < 0f || t > maxDistance || (found && t >= hitInfo.distance))
                     continue;
                 found = true;
                 hitInfo.distance = t;
                 hitInfo.point = ray.GetPoint(t);
-                hitInfo.normal = t == 0f ? -ray.direction : (hitInfo.point - c.Center).normalized;
+                hitInfo.normal = (hitInfo.point - c.Center).normalized;
                 hitInfo.collider = c;
             }
             return found;
