@@ -7,18 +7,6 @@ namespace Metro2.Tests
 {
     public class MenuTests
     {
-        private static MenuItem Item(string name)
-        {
-            // The menu's own list holds the hidden items too.
-            return Build.Get<System.Collections.Generic.List<MenuItem>>(Play.Find<MainMenu>(), "menuItems").Find(i => i.itemName == name);
-        }
-
-        private static void Click(string item)
-        {
-            Play.AimAt(Item(item).gameObject);
-            Play.Do("click", "wait 1.1");
-        }
-
         private static void InMenu(params (string key, int value)[] prefs)
         {
             Play.Start(Scenes.Menu, prefs);
@@ -47,16 +35,16 @@ namespace Metro2.Tests
         public void TheFirstStartAsksTheModeThenTheDifficultyThenOpensTheMenu()
         {
             InMenu();
-            Assert.False(Item("Play").gameObject.activeInHierarchy);
-            Assert.False(Item("EasyDiff").gameObject.activeInHierarchy);
-            Click("ComfortMode");
+            Assert.False(Play.Item("Play").gameObject.activeInHierarchy);
+            Assert.False(Play.Item("EasyDiff").gameObject.activeInHierarchy);
+            Play.Click("ComfortMode");
             Assert.Equal(1, PlayerPrefs.GetInt("Mode", -1));
-            Assert.False(Item("ComfortMode").gameObject.activeInHierarchy);
-            Click("EasyDiff");
+            Assert.False(Play.Item("ComfortMode").gameObject.activeInHierarchy);
+            Play.Click("EasyDiff");
             Assert.Equal(1, PlayerPrefs.GetInt("Difficulty", -1));
             Assert.Equal(0, PlayerPrefs.GetInt("FirstStart", -1));
             Play.Do("wait 4");
-            Assert.True(Item("Play").gameObject.activeInHierarchy);
+            Assert.True(Play.Item("Play").gameObject.activeInHierarchy);
             Assert.Equal("Mission 1", MissionShown());
             Play.NoErrors();
         }
@@ -66,14 +54,14 @@ namespace Metro2.Tests
         {
             InMenu(("FirstStart", 0));
             Play.Do("wait 4");
-            Assert.False(Item("Next").gameObject.activeInHierarchy);
+            Assert.False(Play.Item("Next").gameObject.activeInHierarchy);
             InMenu(("FirstStart", 0), ("UnlockedLevel", 1));
             Play.Do("wait 4");
-            Assert.False(Item("Previous").gameObject.activeInHierarchy);
-            Click("Next");
+            Assert.False(Play.Item("Previous").gameObject.activeInHierarchy);
+            Play.Click("Next");
             Assert.Equal("Mission 2", MissionShown());
-            Assert.False(Item("Next").gameObject.activeInHierarchy);
-            Click("Play");
+            Assert.False(Play.Item("Next").gameObject.activeInHierarchy);
+            Play.Click("Play");
             Play.Do("wait 7");
             Assert.Equal(Scenes.Levels[1], EngineHost.sceneName);
             Play.NoErrors();
@@ -83,7 +71,7 @@ namespace Metro2.Tests
         public void FiveQuickDevModeClicksUnlockEveryLevel()
         {
             InMenu(("FirstStart", 0));
-            Play.AimAt(Item("DevMode").gameObject);
+            Play.AimAt(Play.Item("DevMode").gameObject);
             Play.Do("click", "click", "click", "click", "click", "wait 0.1");
             Assert.Equal(1, PlayerPrefs.GetInt("DevMode", -1));
             Assert.Equal(10, PlayerPrefs.GetInt("UnlockedLevel", -1));
@@ -99,13 +87,13 @@ namespace Metro2.Tests
             foreach (var (item, type, key) in new[] { ("ModeSet", typeof(ModeSettings), "Mode"), ("DifficultySet", typeof(DifficultySettings), "Difficulty"),
                 ("Voiceover", typeof(VoiceoverSettings), "Voiceover"), ("Graphics", typeof(GraphicsSettings), "Graphics"), ("Weapon", typeof(WeaponSettings), "Weapon") })
             {
-                Text label = Build.Get<Text>(Item(item).GetComponent(type), "text");
+                Text label = Build.Get<Text>(Play.Item(item).GetComponent(type), "text");
                 int before = PlayerPrefs.GetInt(key, key == "Voiceover" ? 1 : 0);
                 string shown = label.text;
-                Click(item);
+                Play.Click(item);
                 Assert.Equal(1 - before, PlayerPrefs.GetInt(key, -1));
                 Assert.NotEqual(shown, label.text);
-                Click(item);
+                Play.Click(item);
                 Assert.Equal(before, PlayerPrefs.GetInt(key, -1));
                 Assert.Equal(shown, label.text);
             }

@@ -50,6 +50,21 @@ namespace Metro2.Tests
             throw new Xunit.Sdk.XunitException("no " + typeof(T).Name + " found");
         }
 
+        /// <summary>A menu item of the menu or a result screen, hidden ones too (from the screen's own list).</summary>
+        public static MenuItem Item(string name)
+        {
+            MonoBehaviour screen = (MonoBehaviour)UnityEngine.Object.FindObjectOfType<MainMenu>() ?? UnityEngine.Object.FindObjectOfType<LevelCompleted>()
+                ?? (MonoBehaviour)UnityEngine.Object.FindObjectOfType<LevelFailed>();
+            return Build.Get<System.Collections.Generic.List<MenuItem>>(screen, "menuItems").Find(i => i.itemName == name);
+        }
+
+        /// <summary>Aims at a menu item and clicks it.</summary>
+        public static void Click(string item, string wait = "wait 1.1")
+        {
+            AimAt(Item(item).gameObject);
+            Do("click", wait);
+        }
+
         /// <summary>Aims the controller at an object from the tracked pointer.</summary>
         public static void AimAt(GameObject target)
         {
