@@ -48,7 +48,7 @@ namespace Metro2.Example
             "PistolShot", "CarbineShot", "ShotgunShot", "GrenadeLauncherShot", "EmptyGun", "WeaponDraw", "WeaponHolster",
             "PistolMagOut", "PistolMagIn", "CarbineMagOut", "CarbineMagIn", "ShotgunPump", "ShotgunShellIn",
             "GrenadeLauncherOpen", "GrenadeLauncherLoad", "GrenadeLauncherClose", "GrenadeExplosion",
-            "ImpactFlesh", "ImpactMetal", "ImpactWood", "ImpactConcrete", "TutorialComplete"
+            "ImpactFlesh", "ImpactMetal", "ImpactWood", "ImpactConcrete", "TutorialComplete", "ShellDrop"
         };
 
         private static void Level(int index)
@@ -203,8 +203,8 @@ namespace Metro2.Example
             Text exitText = Build.Text("ExitText", prompt.transform);
             Image swipeImage = Build.Image("SwipeImage", prompt.transform);
             Transform arrowPath = Build.Obj("ArrowPath", completionObject).transform;
-            PathNode arrowStart = Node(arrowPath, "ArrowNode0", new Vector3(0f, 2.4f, 2.5f));
-            arrowStart.nextNode = Node(arrowPath, "ArrowNode1", new Vector3(0f, 3f, 2.5f));
+            PathNode arrowStart = Node(arrowPath, "ArrowNode0", new Vector3(0f, 2.4f, 2.5f), new Vector3(0f, 0.2f, 0f));
+            arrowStart.nextNode = Node(arrowPath, "ArrowNode1", new Vector3(0f, 3f, 2.5f), new Vector3(0f, 0.2f, 0f));
             GameObject arrow = Model("ExitArrow", completionObject, new Vector3(0f, 2.4f, 2.5f));
             PathTracker arrowTracker = Build.Add<PathTracker>(arrow, "firstNode", arrowStart, "speed", 0.5f, "angularSpeed", 0f, "trackPath", false, "loop", true);
             LevelCompletionHandler completion = Build.Add<LevelCompletionHandler>(completionObject,
@@ -237,6 +237,8 @@ namespace Metro2.Example
                     "weaponCrate", crates.Length > 0 ? crates[0].gameObject : null,
                     "shootingTargets", targets,
                     "execEnemy", ambush[0].gameObject);
+                // The zombie to execute: in comfort mode, which has no executions, it has its lower HP.
+                Build.Set(ambush[0].GetComponent<Metro2.Enemies.EnemyDamageModel>(), "forcedExecution", true);
                 TutorialFsm(tutorialFsm, tutorial, hint, levelFsm);
             }
 
@@ -476,12 +478,14 @@ namespace Metro2.Example
             return bank;
         }
 
-        /// <summary>A path node with its two Bezier handles a third of the way to the nodes 10 m before and after.</summary>
-        private static PathNode Node(Transform parent, string name, Vector3 position)
+        /// <summary>A path node with its two Bezier handles a third of the way to the nodes 10 m before and after
+        /// along the track (or at the given offset, for a path that runs another way).</summary>
+        private static PathNode Node(Transform parent, string name, Vector3 position, Vector3? handle = null)
         {
+            Vector3 h = handle ?? new Vector3(0f, 0f, 10f / 3f);
             GameObject node = Build.Obj(name, parent, position);
-            GameObject handle1 = Build.Obj("Handle1", node, new Vector3(0f, 0f, -10f / 3f));
-            GameObject handle2 = Build.Obj("Handle2", node, new Vector3(0f, 0f, 10f / 3f));
+            GameObject handle1 = Build.Obj("Handle1", node, -h);
+            GameObject handle2 = Build.Obj("Handle2", node, h);
             return Build.Add<PathNode>(node, "handle1", handle1.transform, "handle2", handle2.transform, "resolution", 0.01f);
         }
 

@@ -21,7 +21,7 @@ namespace Metro2.Example
             "KollieThrow", "SpiderEngine", "SpiderHiss", "SpiderJump", "SpiderLand", "DuckRotor",
             // level objects and effects
             "EnemyExplosion", "DebrisExplosion", "CrateBreak", "TargetHit", "BarrelExplosion", "TrapExplosion", "Lightning",
-            "SecretFound", "MetalBreak", "TunnelWind", "GeneratorHum",
+            "SecretFound", "MetalBreak", "TunnelWind", "GeneratorHum", "DistantRumble",
             // kill sequences and executions (AnimPlaySound)
             "DogBite", "DogYelp", "KollieSmash", "SpiderBite", "ZombieBite", "DebrisHit", "ExecutionStab", "ExecutionSlash",
             "ExecutionTear", "ExecutionHeart", "ExecutionBrain"
@@ -86,6 +86,10 @@ namespace Metro2.Example
             fanSource.clip = Build.Clip("VentFan", 8f);
             fanSource.loop = true;
             fan.AddComponent<RandomSoundStart>();
+            // A train rumbling past in a far tunnel, every 15 s.
+            GameObject train = Build.Obj("DistantTrain", root, new Vector3(-9f, 2f, 45f));
+            train.AddComponent<AudioSource>();
+            Build.Add<SoundEffect>(train, "soundEffect", "DistantRumble", "repeateTime", 15f);
         }
 
         private static void Level2Content(Transform root)
@@ -250,7 +254,8 @@ namespace Metro2.Example
             GameObject rig = Build.Obj("ActionPlayer", parent);
             rig.layer = Game.PlayerLayer;
             GameObject head = Build.Obj("ActionHead", rig, new Vector3(0f, 1.6f, 0f));
-            GameObject cam = Build.Obj("ActionCamera", head);
+            // The main camera while the action player is on (the head tracking turns it then).
+            GameObject cam = Build.Obj("ActionCamera", head, null, "MainCamera");
             cam.AddComponent<Camera>();
             cam.AddComponent<AudioListener>();
             GameObject canvas = Build.Obj("ActionOverlay", cam);

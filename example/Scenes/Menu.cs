@@ -1,5 +1,6 @@
 // The logo scene and the main menu, built the way their scene files would hold them.
 using System.Collections.Generic;
+using HutongGames.PlayMaker;
 using Metro2.Player;
 using UnityEngine;
 using UnityEngine.UI;
@@ -123,6 +124,9 @@ namespace Metro2.Example
             GameObject entitlementMsg = Build.Text("EntitlementMessage", hud.transform).gameObject;
             GameObject debugDisplay = Build.Obj("DebugDisplay", hud);
             Build.Add<DebugDisplay>(debugDisplay, "fpsCounter", Build.Text("FpsText", debugDisplay.transform));
+            // The frame time beside it: a developer overlay, hidden with the debug display (which
+            // switches its object off at Start), as it rewrites its text every frame.
+            Build.Add<FPSCounter>(debugDisplay, "text", Build.Text("FrameTimeText", debugDisplay.transform));
             // The logo's requester is not kept (no DontDestroyOnLoad): the menu has its own, which
             // checks at once (MainMenu's clicks wait for allPermissionGranted).
             MenuPermissionRequester(hud.transform, false);
@@ -246,10 +250,12 @@ namespace Metro2.Example
             AudioBank bank = ScriptableObject.CreateInstance<AudioBank>();
             bank.name = "MenuAudioBank";
             bank.musicBank.Add(Build.Clip("MenuMusic", 120f));
-            Build.Add<BackgroundMusic>(music,
+            BackgroundMusic backgroundMusic = Build.Add<BackgroundMusic>(music,
                 "fadeIn", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(2f, 1f)),
                 "fadeOut", new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(2f, 0f)),
                 "audioBank", bank);
+            // After the music, so that its source is found before the FSM's start state plays it.
+            MenuFsm(Build.Obj("MenuFSM").AddComponent<PlayMakerFSM>(), backgroundMusic, projector.GetComponent<ProjectorHandler>());
 
             // The menu items' highlights share one pulsing material.
             Build.Add<HighlightEffect>(Build.Obj("HighlightEffect"), "highlightedMaterials", new List<HighlightedMaterial>
@@ -287,6 +293,37 @@ namespace Metro2.Example
                 "modeMenu", modeMenu,
                 "diffMenu", diffMenu,
                 "levelList", new List<string>(Levels));
+        }
+
+        /// <summary>The menu's FSM: starts the music (a random track of the bank, faded in); while the
+        /// projector shows a film the music fades out ("FilmStarted"), and it starts again once the
+        /// film is over ("FilmEnded").</summary>
+        private static void MenuFsm(PlayMakerFSM fsm, BackgroundMusic music, ProjectorHandler projector)
+        {
+            System.Action playMusic = () => fsm.RunState(
+                new CallMethodAction
+                {
+                    method = () =>
+                    {
+                        music.Play(-1);
+                        return false;
+                    },
+                    interval = -1f
+                },
+                new CallMethodAction { method = () => projector.isActive, interval = 0f, trueEvent = new FsmEvent("FilmStarted") });
+            playMusic();
+            fsm.On("FilmStarted", () => fsm.RunState(
+                new CallMethodAction
+                {
+                    method = () =>
+                    {
+                        music.Stop();
+                        return false;
+                    },
+                    interval = -1f
+                },
+                new CallMethodAction { method = () => !projector.isActive, interval = 0f, trueEvent = new FsmEvent("FilmEnded") }));
+            fsm.On("FilmEnded", playMusic);
         }
 
         /// <summary>A menu item with its collider and highlight, at its yaw and pitch seen from the pointer.</summary>

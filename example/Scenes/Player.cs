@@ -118,6 +118,10 @@ namespace Metro2.Example
             GameObject shell = EngineHost.Prefab(name);
             shell.AddComponent<MeshRenderer>();
             shell.AddComponent<Rigidbody>();
+            // It clinks where it lands; on the Ignore Raycast layer, so that the aim and shots pass it.
+            shell.layer = 2;
+            Build.Sphere(shell, 0.02f);
+            Build.Add<SoundEffect>(shell, "soundEffect", "ShellDrop", "playLocal", true, "playOnCollision", true);
             return shell;
         }
 

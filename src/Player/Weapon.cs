@@ -156,6 +156,7 @@ namespace Metro2.Player {
             // Firing during a one-by-one reload ends the reload instead of shooting.
             if (reloadOneByOne && stateInfo.IsName("Reload")) {
                 animator.SetBool("Reload", false);
+                SendMessage("FinishOneByOneReloadAnimator", SendMessageOptions.DontRequireReceiver);
                 return;
             }
             // Only shoots from Idle; the shot itself happens in AnimShot, called by the Fire
