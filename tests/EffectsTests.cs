@@ -487,7 +487,7 @@ namespace Metro2.Tests
             Play.Do("wait 0.1");
             Assert.Equal((2, 0), (QualitySettings.antiAliasing, OVRManager.cpuLevel));
             Assert.Equal(1, Count("[ovr] ovrp_SetAppCPUPriority False"));
-            // The probes by the lamps (z 30, 50) are lit above the first one, which the ambient lights.
+            // The probes by the lamps are lit above the first, which the ambient lights.
             UnityEngine.Rendering.SphericalHarmonicsL2[] p = LightmapSettings.lightProbes.bakedProbes;
             Assert.True(p[0][0, 0] > 0.28f && p[3][0, 0] > p[0][0, 0] + 0.01f && p[5][0, 0] > p[0][0, 0] + 0.01f);
             Light lamp = Named<Light>("Lamp1");

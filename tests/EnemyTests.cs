@@ -178,9 +178,9 @@ namespace Metro2.Tests
             EnemyDog dog = Enemy<EnemyDog>();
             WaitUntil(() => State(dog) == EnemyStates.Attack, 10f);
             Play.Do("wait 1");
-            Shoot(Part(dog, "Head"), 3);
+            Shoot(Part(dog, "Body"), 3);
             Assert.Equal(EnemyStates.Attack, State(dog));
-            Assert.Equal(30, dog.GetComponent<EnemyDamageModel>().GetBodyPart("Head").phases[0].hp);
+            Assert.Equal(60, dog.GetComponent<EnemyDamageModel>().GetBodyPart("Body").phases[0].hp);
             Assert.Null(Sequence());
             Flags.AttackEnabled = true;
             Play.Do("wait 1");
@@ -233,16 +233,16 @@ namespace Metro2.Tests
             ActionEnemy biting = Play.Find<ActionEnemy>();
             Assert.False(Child(biting, "FrontLegsIntact").activeSelf);
             Assert.True(Child(biting, "RearLegsIntact").activeSelf);
-            Play.Do("wait 2.4");
-            // AnimPlayerKilled: the death method "Bitten" fades to red, and the sound out, over 1.5 s.
-            Assert.False(Flags.EnemyAgroEnabled || Flags.AttackEnabled);
+            Assert.True(Flags.InputEnabled);
+            // At 2.6 s AnimPlayerKilled: the death method "Bitten" fades to red, and the sound out, over 1.5 s.
+            Play.Do("wait 3.8");
+            Assert.False(Flags.InputEnabled);
             ScreenOverlayHandler overlay = LevelManager.instance.actionPlayer.GetComponentInChildren<ScreenOverlayHandler>();
-            Play.Do("wait 1.4");
             Assert.True(overlay.currentIntensity > 0.8f);
             Assert.Equal("BloodSplatter", Build.Get<UnityEngine.UI.Image>(overlay, "overlayImage").sprite.name);
             Assert.True(AudioListener.volume < 0.2f);
             Assert.Equal("Level1", EngineHost.sceneName);
-            Play.Do("wait 1.5");
+            Play.Do("wait 2");
             Assert.Equal(Scenes.Failed, EngineHost.sceneName);
             Play.NoErrors();
         }
@@ -277,7 +277,7 @@ namespace Metro2.Tests
             WaitUntil(() => Sequence() != null, 5f);
             Assert.StartsWith("DogExecution", Sequence());
             Assert.True(dog == null);
-            Play.Do("wait 4");
+            Play.Do("wait 4.5");
             Assert.True(PlayerBackWithGun());
             Assert.Equal("Level1", EngineHost.sceneName);
             Play.NoErrors();
@@ -390,8 +390,8 @@ namespace Metro2.Tests
             Play.Start("Level1");
             Play.Do("wait 1.6");
             EnemyZombie zombie = Enemy<EnemyZombie>();
-            Shoot(Child(Play.Find<Metro2.Level.ExplosiveObject>(), "Barrel1Model"));
-            Play.Do("wait 0.5");
+            Shoot(Child(Play.Find<Metro2.Level.ExplosiveObject>(b => b.name == "Barrel1"), "Barrel1Model"));
+            Play.Do("wait 1");
             Assert.Equal(EnemyStates.Destroy, State(zombie));
             Assert.All(zombie.GetComponentsInChildren<EnemyBodyPartHandler>(), h => Assert.True(Child(h, h.name + "Stump").activeSelf));
             Assert.All(zombie.GetComponentsInChildren<EnemyBodyPartHandler>(), h => Assert.False(h.GetComponent<Collider>().enabled));

@@ -175,6 +175,7 @@ namespace Metro2.Tests
             trap.StartLightning();
             Play.Do("wait 0.5");
             Assert.False(lightning.isPlaying);
+            Play.NoErrors();
 
             Level(1);
             Play.Do("wait 15");
@@ -193,6 +194,7 @@ namespace Metro2.Tests
             Shoot(Play.Find<ShootingTarget>(t => t.name == "ShootingTarget1").gameObject);
             Assert.DoesNotContain(Object.FindObjectsOfType<ShootingTarget>(), t => t.name == "ShootingTarget1");
             Assert.Contains("TargetHit", Play.output.ToString());
+            Play.NoErrors();
 
             Level(1);
             Play.Do("wait 2");
@@ -379,7 +381,7 @@ namespace Metro2.Tests
             Assert.Equal(7, LevelManager.instance.inventory.pistol.magazine);
             LevelManager.instance.RestartLevel();
             Play.Do("wait 0.1");
-            Assert.Equal(Scenes.Levels[1], EngineHost.sceneName);
+            Assert.Equal(2, Count("== scene " + Scenes.Levels[1]));
 
             LevelManager.instance.BackToMenu();
             Play.Do("wait 0.1");
@@ -388,6 +390,7 @@ namespace Metro2.Tests
             Assert.Equal(Scenes.Levels[1], EngineHost.sceneName);
             Play.Do("wait 0.8");
             Assert.Equal(Scenes.Menu, EngineHost.sceneName);
+            Play.NoErrors();
 
             Level(0);
             LevelManager.instance.LevelFailed();

@@ -36,7 +36,13 @@ namespace UnityEngine
         private float oneShotLeft;  // seconds until the longest running one-shot ends
         private int seenFrame;      // the last frame in which the source was enabled on an active object
 
-        public float volume { get; set; } = 1f;
+        private float sourceVolume = 1f;
+
+        public float volume
+        {
+            get { return sourceVolume; }
+            set { sourceVolume = Mathf.Clamp01(value); }
+        }
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public AudioMixerGroup outputAudioMixerGroup { get; set; }
