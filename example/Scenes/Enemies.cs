@@ -45,22 +45,6 @@ namespace Metro2.Example
             return prefab;
         }
 
-        private static AnimationCurve Curve(params float[] timeValue)
-        {
-            Keyframe[] keys = new Keyframe[timeValue.Length / 2];
-            for (int i = 0; i < keys.Length; i++)
-                keys[i] = new Keyframe(timeValue[2 * i], timeValue[2 * i + 1]);
-            return new AnimationCurve(keys);
-        }
-
-        /// <summary>A piece of placeholder art: an object with a renderer.</summary>
-        private static GameObject Mesh(string name, Transform parent, Vector3? position = null)
-        {
-            GameObject go = Build.Obj(name, parent, position);
-            go.AddComponent<MeshRenderer>();
-            return go;
-        }
-
         /// <summary>An effect prefab: particles, a sound played once per enable and a flash of light put out after a moment.</summary>
         private static GameObject Effect(string name, string sound, float flash)
         {
@@ -127,10 +111,10 @@ namespace Metro2.Example
             List<GameObject> phasePrefabs = new List<GameObject>();
             for (int i = 0; i < part.phases.Count; i++)
             {
-                phaseObjects.Add(Mesh(part.partName + (i == 0 ? "Intact" : "Damaged" + i), bone.transform));
+                phaseObjects.Add(Build.Model(part.partName + (i == 0 ? "Intact" : "Damaged" + i), bone.transform));
                 phasePrefabs.Add(fragment);
             }
-            phaseObjects.Add(Mesh(part.partName + "Stump", bone.transform));
+            phaseObjects.Add(Build.Model(part.partName + "Stump", bone.transform));
             Build.Add<EnemyBodyPartHandler>(bone, "partName", part.partName, "phaseBodyObjects", phaseObjects,
                 "phaseBodyPrefabs", phasePrefabs, "relatedColliders", new List<Collider> { sphere });
             return bone;
@@ -277,7 +261,7 @@ namespace Metro2.Example
             Bone(parts[5], model.transform, new Vector3(0.25f, 0.6f, 0f), 0.2f, fragment);
             // The piece of debris it holds up to throw: shown by the Throw clip, thrown (or blown up
             // when shot) by EnemyRangedAttack.
-            GameObject debris = Mesh("DebrisInHand", rightArm.transform, new Vector3(0.1f, 0.6f, 0f));
+            GameObject debris = Build.Model("DebrisInHand", rightArm.transform, new Vector3(0.1f, 0.6f, 0f));
             Build.Sphere(debris, 0.3f);
             debris.tag = "Metal";
             GameObject align = Build.Obj("AlignPoint", root, new Vector3(0f, 0.05f, 0.7f));

@@ -93,8 +93,8 @@ namespace Metro2.Example
             Build.Add<ProjectileImpactSpawner>(Build.Obj("ProjectileImpactSpawner"), "effectCooldown", 0.8f, "effectCount", 3);
             Build.Add<UIEffectsHandler>(Build.Obj("UIEffectsHandler"), "fadeTypes", new List<UIFadeTypes>
             {
-                new UIFadeTypes { name = "HintFadeIn", curve = LevelCurve(0f, 0f, 0.5f, 1f) },
-                new UIFadeTypes { name = "HintFadeOut", curve = LevelCurve(0f, 1f, 0.5f, 0f) }
+                new UIFadeTypes { name = "HintFadeIn", curve = Build.Curve(0f, 0f, 0.5f, 1f) },
+                new UIFadeTypes { name = "HintFadeOut", curve = Build.Curve(0f, 1f, 0.5f, 0f) }
             });
             Build.Obj("DelayedMethodCaller").AddComponent<DelayedMethodCaller>();
             Build.Obj("FIFO_SCH").AddComponent<FIFO_SCH>();
@@ -147,7 +147,7 @@ namespace Metro2.Example
             // The cart the player rides: its seat, its bumper (which meets the path's triggers), its
             // animator and its path tracker.
             GameObject cart = Build.Obj("Cart");
-            Model("CartModel", cart);
+            Build.Model("CartModel", cart);
             GameObject seat = Build.Obj("Seat", cart);
             Build.Sphere(cart, 0.4f).center = new Vector3(0f, 0.3f, 1f);
             Animator cartAnimator = cart.AddComponent<Animator>();
@@ -205,13 +205,13 @@ namespace Metro2.Example
             Transform arrowPath = Build.Obj("ArrowPath", completionObject).transform;
             PathNode arrowStart = Node(arrowPath, "ArrowNode0", new Vector3(0f, 2.4f, 2.5f), new Vector3(0f, 0.2f, 0f));
             arrowStart.nextNode = Node(arrowPath, "ArrowNode1", new Vector3(0f, 3f, 2.5f), new Vector3(0f, 0.2f, 0f));
-            GameObject arrow = Model("ExitArrow", completionObject, new Vector3(0f, 2.4f, 2.5f));
+            GameObject arrow = Build.Model("ExitArrow", completionObject, new Vector3(0f, 2.4f, 2.5f));
             PathTracker arrowTracker = Build.Add<PathTracker>(arrow, "firstNode", arrowStart, "speed", 0.5f, "angularSpeed", 0f, "trackPath", false, "loop", true);
             LevelCompletionHandler completion = Build.Add<LevelCompletionHandler>(completionObject,
                 "path", arrowTracker,
                 "eventObjects", prompt,
                 "uiElements", new List<MaskableGraphic> { exitText, swipeImage },
-                "fadeCurve", LevelCurve(0f, 0f, 1f, 1f),
+                "fadeCurve", Build.Curve(0f, 0f, 1f, 1f),
                 "swipeImage", swipeImage,
                 "touchpad", Build.Sprite("SwipeUpTouchpad"),
                 "joystick", Build.Sprite("SwipeUpController"),

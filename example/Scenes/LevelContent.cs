@@ -58,7 +58,7 @@ namespace Metro2.Example
             Target(root, "ShootingTarget1", new Vector3(-3f, 1.5f, 14f));
             Target(root, "ShootingTarget2", new Vector3(3f, 1.5f, 14f));
             Target(root, "ShootingTarget3", new Vector3(-1.5f, 2.6f, 17f));
-            GameObject crate = Mesh("ShotgunCrate", root, new Vector3(3f, 0.4f, 20f));
+            GameObject crate = Build.Model("ShotgunCrate", root, new Vector3(3f, 0.4f, 20f));
             crate.tag = "Wood";
             Build.Sphere(crate, 0.4f);
             Build.Add<AmmoCrate>(crate, "type", WeaponTypes.Shotgun, "amount", 8, "destructionEffect", CrateDebris());
@@ -104,8 +104,8 @@ namespace Metro2.Example
             GameObject trap = Build.Obj("LightningTrap", root, new Vector3(3.8f, 2.2f, 45f), "Metal");
             Build.Sphere(trap, 0.4f);
             trap.AddComponent<AudioSource>();
-            GameObject emitter = Mesh("TrapEmitter", trap.transform);
-            GameObject highlight = Mesh("TrapHighlight", trap.transform);
+            GameObject emitter = Build.Model("TrapEmitter", trap.transform);
+            GameObject highlight = Build.Model("TrapHighlight", trap.transform);
             GameObject lightning = Build.Obj("Lightning", trap, new Vector3(-3.8f, -1.2f, 0f));
             Build.Add<LightningTrap>(trap, "explosion", Effect("TrapExplosion", "TrapExplosion", 0.3f), "destroyable", true,
                 "soundEffect", "Lightning", "trap", emitter, "highlight", highlight, "lightning", lightning.AddComponent<ParticleSystem>(),
@@ -116,7 +116,7 @@ namespace Metro2.Example
             GameObject highlights = Build.Obj("HighlightEffect", root);
             Build.Add<HighlightEffect>(highlights, "highlightedMaterials", new List<HighlightedMaterial>
             {
-                new HighlightedMaterial { material = Build.Material("TrapHighlight"), alphaCurve = Curve(0f, 0.2f, 0.5f, 1f, 1f, 0.2f), relatedObjects = new List<GameObject> { highlight } }
+                new HighlightedMaterial { material = Build.Material("TrapHighlight"), alphaCurve = Build.Curve(0f, 0.2f, 0.5f, 1f, 1f, 0.2f), relatedObjects = new List<GameObject> { highlight } }
             });
 
             // A spider on the ceiling, which drops to the floor over a link.
@@ -133,7 +133,7 @@ namespace Metro2.Example
             // The wrecked train's head at the end of the line: two lamps to shoot out, the right one
             // behind an armour plate that passes its hits on.
             GameObject boss = Build.Obj("MetroBoss", root, new Vector3(0f, 0f, 79f));
-            Mesh("BossHull", boss.transform);
+            Build.Model("BossHull", boss.transform);
             BossPart(boss, "LeftLamp", new Vector3(-2.2f, 2.4f, 0f), false);
             BossPart(boss, "RightLamp", new Vector3(2.2f, 2.4f, 0f), true);
 
@@ -143,7 +143,7 @@ namespace Metro2.Example
 
         private static void Target(Transform root, string name, Vector3 position)
         {
-            GameObject target = Mesh(name, root, position);
+            GameObject target = Build.Model(name, root, position);
             target.tag = "Wood";
             Build.Sphere(target, 0.3f);
             Build.Add<ShootingTarget>(target, "destructionEffect", Effect("TargetShatter", "TargetHit", 0f));
@@ -158,7 +158,7 @@ namespace Metro2.Example
                 Build.Add<SoundEffect>(debris, "soundEffect", "CrateBreak", "playLocal", true);
                 for (int i = 0; i < 3; i++)
                 {
-                    GameObject plank = Mesh("Plank" + (i + 1), debris.transform);
+                    GameObject plank = Build.Model("Plank" + (i + 1), debris.transform);
                     plank.AddComponent<Rigidbody>();
                     Build.Add<AddForce>(plank, "mode", ForceMode.Impulse, "force", new Vector3(i - 1f, 3f, 0.5f), "torque", new Vector3(2f, i, 0f));
                 }
@@ -172,7 +172,7 @@ namespace Metro2.Example
             GameObject barrel = Build.Obj(name, root, position, "Metal");
             barrel.AddComponent<AudioSource>();
             SphereCollider blast = Build.Sphere(barrel, 0.5f, true);
-            GameObject model = Mesh(name + "Model", barrel.transform);
+            GameObject model = Build.Model(name + "Model", barrel.transform);
             model.tag = "Metal";
             Build.Sphere(model, 0.45f);
             Build.Add<ImpactTransmitter>(model, "target", barrel);
@@ -190,14 +190,14 @@ namespace Metro2.Example
         /// <summary>The level's secret: a wall safe that opens when shot and shows the letter inside.</summary>
         private static void Safe(Transform root, Vector3 position, string preference)
         {
-            GameObject safe = Mesh("Safe", root, position);
+            GameObject safe = Build.Model("Safe", root, position);
             safe.tag = "Metal";
             Build.Sphere(safe, 0.4f);
             AudioSource source = safe.AddComponent<AudioSource>();
             Animator animator = safe.AddComponent<Animator>();
             animator.runtimeAnimatorController = new AnimatorController("SafeController", "Closed").State("Open", 1f).Trigger("Secret", "Open", "Closed");
-            GameObject locked = Mesh("SafeLock", safe.transform, new Vector3(0f, 0f, 0.3f));
-            GameObject letter = Mesh("Letter", safe.transform);
+            GameObject locked = Build.Model("SafeLock", safe.transform, new Vector3(0f, 0f, 0.3f));
+            GameObject letter = Build.Model("Letter", safe.transform);
             letter.SetActive(false);
             Build.Add<SpawnParticleEffect>(letter, "particleEffect", Effect("Glint", null, 0f), "lifeTime", 2f);
             Build.Add<LevelSecret>(safe, "animatorTrigger", "Secret", "secretMsg", "Secret found: a letter", "animator", animator,
@@ -207,14 +207,14 @@ namespace Metro2.Example
         private static void BossPart(GameObject boss, string name, Vector3 position, bool armoured)
         {
             GameObject part = Build.Obj(name, boss, position, "Metal");
-            GameObject intact = Mesh(name + "Intact", part.transform);
-            GameObject destroyed = Mesh(name + "Destroyed", part.transform);
+            GameObject intact = Build.Model(name + "Intact", part.transform);
+            GameObject destroyed = Build.Model(name + "Destroyed", part.transform);
             destroyed.SetActive(false);
             Build.Add<SoundEffect>(destroyed, "soundEffect", "MetalBreak", "playLocal", true);
             Build.Add<SpawnParticleEffect>(destroyed, "particleEffect", Effect("Sparks", null, 0f), "lifeTime", 1f);
             if (armoured)
             {
-                GameObject armour = Mesh(name + "Armour", intact.transform, new Vector3(0f, 0f, -0.3f));
+                GameObject armour = Build.Model(name + "Armour", intact.transform, new Vector3(0f, 0f, -0.3f));
                 armour.tag = "Metal";
                 Build.Sphere(armour, 0.6f);
                 Build.Add<ImpactTransmitter>(armour, "target", part);
@@ -230,7 +230,7 @@ namespace Metro2.Example
             Color warm = new Color(1f, 0.8f, 0.55f, 1f);
             GameObject lamp1 = Build.Obj("Lamp1", root, first);
             Light light1 = Build.Add<Light>(lamp1, "intensity", 1.2f, "range", 10f, "color", warm);
-            Build.Add<LightAnimator>(lamp1, "curve", Curve(0f, 0f, 0.1f, 1.2f, 0.2f, 0.1f, 0.35f, 1.2f, 0.45f, 0.3f, 0.6f, 1.2f));
+            Build.Add<LightAnimator>(lamp1, "curve", Build.Curve(0f, 0f, 0.1f, 1.2f, 0.2f, 0.1f, 0.35f, 1.2f, 0.45f, 0.3f, 0.6f, 1.2f));
             GameObject lamp2 = Build.Obj("Lamp2", root, second);
             Light light2 = Build.Add<Light>(lamp2, "intensity", 1f, "range", 10f, "color", warm);
             GameObject footLight = Build.Obj("FootLight", root, new Vector3(0f, 0.2f, 12f));
@@ -264,15 +264,15 @@ namespace Metro2.Example
             Build.Add<ScreenOverlayHandler>(cam, "startIntensity", 0f, "overlayImage", overlay, "comfortModeDeathImage", Build.Sprite("ComfortModeDeath"),
                 "fadeCurves", new List<ScreenFadeType>
                 {
-                    Fade("FadeOutFast", "Black", 0f, 0f, 0.3f, 1f),
-                    Fade("FadeInFast", "Black", 0f, 1f, 0.3f, 0f),
-                    Fade("FadeOut", "Black", 0f, 0f, 1f, 1f),
-                    Fade("FadeIn", "Black", 0f, 1f, 1f, 0f),
-                    Fade("BloodSplatter", "BloodSplatter", 0f, 0f, 0.1f, 0.8f, 0.8f, 0f),
-                    Fade("BloodSplatter2", "BloodSplatter2", 0f, 0f, 0.2f, 0.6f, 1.2f, 0f),
-                    Fade("DeathRed", "BloodSplatter", 0f, 0f, 1.5f, 1f),
-                    Fade("DeathBlack", "Black", 0f, 0f, 1f, 1f),
-                    Fade("DeathWhite", "White", 0f, 0f, 1f, 1f)
+                    FadeType("FadeOutFast", "Black", 0f, 0f, 0.3f, 1f),
+                    FadeType("FadeInFast", "Black", 0f, 1f, 0.3f, 0f),
+                    FadeType("FadeOut", "Black", 0f, 0f, 1f, 1f),
+                    FadeType("FadeIn", "Black", 0f, 1f, 1f, 0f),
+                    FadeType("BloodSplatter", "BloodSplatter", 0f, 0f, 0.1f, 0.8f, 0.8f, 0f),
+                    FadeType("BloodSplatter2", "BloodSplatter2", 0f, 0f, 0.2f, 0.6f, 1.2f, 0f),
+                    FadeType("DeathRed", "BloodSplatter", 0f, 0f, 1.5f, 1f),
+                    FadeType("DeathBlack", "Black", 0f, 0f, 1f, 1f),
+                    FadeType("DeathWhite", "White", 0f, 0f, 1f, 1f)
                 });
 
             Transform actions = Build.Obj("Actions", rig).transform;
@@ -325,14 +325,9 @@ namespace Metro2.Example
             });
             Build.Add<HighlightEffect>(rig, "highlightedMaterials", new List<HighlightedMaterial>
             {
-                new HighlightedMaterial { material = Build.Material("ActionHighlight"), alphaCurve = Curve(0f, 0.3f, 0.4f, 1f, 0.8f, 0.3f), relatedObjects = highlights }
+                new HighlightedMaterial { material = Build.Material("ActionHighlight"), alphaCurve = Build.Curve(0f, 0.3f, 0.4f, 1f, 0.8f, 0.3f), relatedObjects = highlights }
             });
             return rig;
-        }
-
-        private static ScreenFadeType Fade(string name, string sprite, params float[] curve)
-        {
-            return new ScreenFadeType { name = name, curve = Curve(curve), texture = Build.Texture(sprite), sprite = Build.Sprite(sprite), affectFlares = !name.StartsWith("Blood") };
         }
 
         // The body parts (and their phase count) of each enemy kind's model in the sequences, as
@@ -396,15 +391,15 @@ namespace Metro2.Example
 
             List<ActionElement> elements = new List<ActionElement>
             {
-                Element("Blood", "Blood", false, Mesh("Blood", setup.transform, new Vector3(0f, 1.5f, -0.5f))),
-                Element("BloodSlow", "BloodSlow", false, Mesh("BloodSlow", setup.transform, new Vector3(0f, 1.5f, -0.5f))),
+                Element("Blood", "Blood", false, Build.Model("Blood", setup.transform, new Vector3(0f, 1.5f, -0.5f))),
+                Element("BloodSlow", "BloodSlow", false, Build.Model("BloodSlow", setup.transform, new Vector3(0f, 1.5f, -0.5f))),
                 Element("CameraHook", "", true, Build.Obj("CameraHook", model, new Vector3(0f, 1.2f, 0.6f))),
                 // The player's gun, knocked away in the kills.
-                Element("PlayerGun", "", true, Mesh("PlayerGun", setup.transform, new Vector3(0.2f, 1.3f, -0.4f)))
+                Element("PlayerGun", "", true, Build.Model("PlayerGun", setup.transform, new Vector3(0.2f, 1.3f, -0.4f)))
             };
             if (intPossible)
             {
-                GameObject highlight = Mesh("Highlight", setup.transform, new Vector3(1.2f, 1.4f, 0f));
+                GameObject highlight = Build.Model("Highlight", setup.transform, new Vector3(1.2f, 1.4f, 0f));
                 highlights.Add(highlight);
                 elements.Add(Element("Highlight", "Highlighted", true, highlight));
             }
@@ -420,7 +415,7 @@ namespace Metro2.Example
                     GameObject bone = Build.Obj(part.part, model);
                     List<GameObject> phases = new List<GameObject>();
                     for (int i = 0; i < part.phases; i++)
-                        phases.Add(Mesh(part.part + (i == 0 ? "Intact" : "Damaged" + i), bone.transform));
+                        phases.Add(Build.Model(part.part + (i == 0 ? "Intact" : "Damaged" + i), bone.transform));
                     parts.Add(new ActionEnemyBodyPart { name = part.part, phases = phases });
                 }
                 enemy = Build.Add<ActionEnemy>(model, "intPossible", intPossible, "audioSource", source, "explosion", EnemyExplosion(), "bodyParts", parts);

@@ -40,21 +40,6 @@ namespace Metro2.Example
             }
         }
 
-        private static AnimationCurve LevelCurve(params float[] timeValue)
-        {
-            Keyframe[] keys = new Keyframe[timeValue.Length / 2];
-            for (int i = 0; i < keys.Length; i++)
-                keys[i] = new Keyframe(timeValue[2 * i], timeValue[2 * i + 1]);
-            return new AnimationCurve(keys);
-        }
-
-        private static GameObject Model(string name, GameObject parent, Vector3? position = null)
-        {
-            GameObject go = Build.Obj(name, parent, position);
-            go.AddComponent<MeshRenderer>();
-            return go;
-        }
-
         // Projectiles, shells and impacts ------------------------------------------------------
 
         private static GunAssets MakeGunAssets()
@@ -82,7 +67,7 @@ namespace Metro2.Example
             a.grenadeExplosion.AddComponent<ParticleSystem>();
             Build.Add<Light>(Build.Obj("Flash", a.grenadeExplosion, Vector3.up), "intensity", 3f, "range", 8f);
             a.grenade = EngineHost.Prefab("Grenade");
-            Model("GrenadeModel", a.grenade);
+            Build.Model("GrenadeModel", a.grenade);
             Build.Sphere(a.grenade, 0.1f, true);
             a.grenade.AddComponent<Rigidbody>();
             Build.Add<Grenade>(a.grenade, "lifeTime", 5f, "damage", 150, "force", 10f, "muzzleVelocity", 20f,
@@ -163,7 +148,7 @@ namespace Metro2.Example
                     FadeType("BloodSplatter2", "BloodSplatter2", 0f, 0f, 0.2f, 0.6f, 1.2f, 0f)
                 });
             // On Gear VR without a remote the head aims: its reticle.
-            GameObject touchReticle = Model("TouchReticle", cam, new Vector3(0f, 0f, 2f));
+            GameObject touchReticle = Build.Model("TouchReticle", cam, new Vector3(0f, 0f, 2f));
 
             // The HUD: the ammo count, the crosshairs, the log of pickups and secrets and the
             // message shown while the Daydream controller is away (with a hint to read meanwhile).
@@ -232,11 +217,11 @@ namespace Metro2.Example
 
             // The controller models: ControllerHandler shows the current controller's set. The
             // Daydream controller's model follows its tracking.
-            GameObject gearLeft = Model("GearVrRemoteLeft", hand);
-            GameObject gearRight = Model("GearVrRemoteRight", hand);
-            GameObject daydreamLeft = Model("DaydreamControllerLeft", loadoutObject, PlayerHand);
+            GameObject gearLeft = Build.Model("GearVrRemoteLeft", hand);
+            GameObject gearRight = Build.Model("GearVrRemoteRight", hand);
+            GameObject daydreamLeft = Build.Model("DaydreamControllerLeft", loadoutObject, PlayerHand);
             daydreamLeft.AddComponent<TrackedController>();
-            GameObject daydreamRight = Model("DaydreamControllerRight", loadoutObject, PlayerHand);
+            GameObject daydreamRight = Build.Model("DaydreamControllerRight", loadoutObject, PlayerHand);
             daydreamRight.AddComponent<TrackedController>();
 
             // Looking down at it shows the weapons and their ammo.
@@ -291,7 +276,7 @@ namespace Metro2.Example
 
         private static ScreenFadeType FadeType(string name, string sprite, params float[] curve)
         {
-            return new ScreenFadeType { name = name, curve = LevelCurve(curve), texture = Build.Texture(sprite), sprite = Build.Sprite(sprite), affectFlares = !name.StartsWith("Blood") };
+            return new ScreenFadeType { name = name, curve = Build.Curve(curve), texture = Build.Texture(sprite), sprite = Build.Sprite(sprite), affectFlares = !name.StartsWith("Blood") };
         }
 
         /// <summary>
@@ -330,10 +315,10 @@ namespace Metro2.Example
             GameObject reloadPose, string shotSound, bool oneByOne, int pellets, float spread, List<string> parts, AnimatorController controller)
         {
             GameObject gun = Build.Obj(name, hand);
-            Model(name + "Model", gun);
+            Build.Model(name + "Model", gun);
             List<WeaponPart> weaponParts = new List<WeaponPart>();
             foreach (string part in parts)
-                weaponParts.Add(new WeaponPart { name = part, gameObject = Model(part, gun) });
+                weaponParts.Add(new WeaponPart { name = part, gameObject = Build.Model(part, gun) });
             GameObject muzzle = Build.Obj("Muzzle", gun, new Vector3(0f, 0f, 0.3f));
             ParticleSystem flash = Build.Obj("MuzzleFlash", muzzle).AddComponent<ParticleSystem>();
             GameObject port = Build.Obj("ShellPort", gun, new Vector3(0.03f, 0.03f, 0.1f));
@@ -360,7 +345,7 @@ namespace Metro2.Example
                 "ammoShellThrowForce", new Vector3(1.5f, 1f, 0f),
                 "animator", animator);
             Build.Add<ReloadAnimator>(gun, "destination", reloadPose.transform,
-                "speedCurve", oneByOne ? LevelCurve(0f, 0.8f, 0.3f, 0.8f) : LevelCurve(0f, 0.6f, 0.7f, 0.6f));
+                "speedCurve", oneByOne ? Build.Curve(0f, 0.8f, 0.3f, 0.8f) : Build.Curve(0f, 0.6f, 0.7f, 0.6f));
             gun.AddComponent<Lasersight>();
             return weapon;
         }
