@@ -17,7 +17,8 @@ namespace Metro2.Tests
         /// <summary>Fresh preferences (the given ones saved first), then the named scene, built but not yet started.</summary>
         public static void Start(string scene, params (string key, int value)[] prefs)
         {
-            string file = Path.Combine(Path.GetTempPath(), "metro2-test-" + Guid.NewGuid().ToString("N") + ".txt");
+            string file = Path.Combine(Path.GetTempPath(), "metro2-test-prefs.txt");
+            File.Delete(file);
             Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", file);
             PlayerPrefs.Reload();
             foreach (var (key, value) in prefs)
