@@ -54,12 +54,8 @@ namespace UnityEngine
             pressed.Add(key);
         }
 
+        /// <summary>Keys are down for one frame only.</summary>
         internal static void EndFrame()
-        {
-            pressed.Clear();
-        }
-
-        internal static void Reset()
         {
             pressed.Clear();
         }
@@ -121,8 +117,6 @@ namespace UnityEngine
                         string text = Unescape(parts[2]);
                         if (parts[1] == "i")
                             values[key] = int.Parse(text, CultureInfo.InvariantCulture);
-                        else if (parts[1] == "f")
-                            values[key] = float.Parse(text, CultureInfo.InvariantCulture);
                         else
                             values[key] = text;
                     }
@@ -177,7 +171,7 @@ namespace UnityEngine
             StringBuilder b = new StringBuilder();
             foreach (KeyValuePair<string, object> pair in Values)
             {
-                string type = pair.Value is int ? "i" : pair.Value is float ? "f" : "s";
+                string type = pair.Value is int ? "i" : "s";
                 string text = Convert.ToString(pair.Value, CultureInfo.InvariantCulture);
                 b.Append(Escape(pair.Key)).Append('\t').Append(type).Append('\t').Append(Escape(text)).Append('\n');
             }

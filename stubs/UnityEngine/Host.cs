@@ -65,7 +65,7 @@ namespace UnityEngine
             quitRequested = false;
             fixedTimeLeft = 0f;
             Time.Reset();
-            Input.Reset();
+            Input.EndFrame();
             BuildScene(firstScene);
         }
 
