@@ -129,9 +129,6 @@ public class GvrPermissionsRequester
     /// <summary>Host side: what the user answers to the next requests (true: allow).</summary>
     public static bool UserGrants { get; set; } = true;
 
-    /// <summary>Host side: how many requests the dialog has shown.</summary>
-    public static int RequestCount { get; private set; }
-
     /// <summary>Host side: whether the permission plug-in is present (Instance non-null).</summary>
     public static void SetInstalled(bool installed)
     {
@@ -146,7 +143,6 @@ public class GvrPermissionsRequester
         granted.Clear();
         denied.Clear();
         UserGrants = true;
-        RequestCount = 0;
     }
 
     /// <summary>Host side: sets a permission as held or not, as if from the system settings.</summary>
@@ -175,7 +171,6 @@ public class GvrPermissionsRequester
     /// statuses, and focus returns to the app.</summary>
     public void RequestPermissions(string[] permissions, Action<PermissionStatus[]> callback)
     {
-        RequestCount++;
         EngineHost.Report("permission", null, "request " + string.Join(",", permissions) + (UserGrants ? ": granted" : ": denied"));
         SendFocus(false);
         PermissionStatus[] results = new PermissionStatus[permissions.Length];
@@ -214,12 +209,8 @@ public static class GvrDaydreamApi
     /// <summary>Host side: whether launching VR home succeeds (default true).</summary>
     public static bool LaunchSucceeds { get; set; } = true;
 
-    /// <summary>Host side: how many times the game launched VR home.</summary>
-    public static int LaunchCount { get; private set; }
-
     public static void LaunchVrHomeAsync(Action<bool> callback)
     {
-        LaunchCount++;
         EngineHost.Report("gvr", null, "LaunchVrHome");
         if (callback != null)
             callback(LaunchSucceeds);

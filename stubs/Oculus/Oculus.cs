@@ -53,9 +53,6 @@ public static class OVRInput
         EngineHost.FrameEnded += EndFrame;
     }
 
-    /// <summary>Host side: how many times the game recentered a remote.</summary>
-    public static int RecenterCount { get; private set; }
-
     public static bool IsControllerConnected(Controller controller)
     {
         return Find(controller) != null;
@@ -64,7 +61,6 @@ public static class OVRInput
     /// <summary>From now on the remote's rotation is measured from its present heading (yaw).</summary>
     public static void RecenterController(Controller controller)
     {
-        RecenterCount++;
         EngineHost.Report("ovr", null, "RecenterController " + Resolve(controller));
         Remote remote = Find(controller);
         if (remote != null)
@@ -165,7 +161,6 @@ public static class OVRInput
     {
         connected.Clear();
         active = Controller.None;
-        RecenterCount = 0;
     }
 
     private static void EndFrame()

@@ -82,11 +82,6 @@ namespace UnityEngine.AI
             linkEnd = endPos;
         }
 
-        public void CompleteOffMeshLink()
-        {
-            onLink = false;
-        }
-
         // Moves the transform toward the link's end or the destination (stopping at
         // stoppingDistance) at speed, and turns it to face its motion on the horizontal plane.
         internal override void EngineUpdate()

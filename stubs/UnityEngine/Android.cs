@@ -1,7 +1,7 @@
 // Stand-in for Unity's Android JNI bridge (UnityEngine.AndroidJavaObject, AndroidJavaClass): own
 // code written from the callers in src/, not the engine. There is no Android device or Java VM
 // here: every call is recorded (and reported as "android"), and what a Java member answers is what
-// the host set for it (host side: AndroidJavaObject.answers and .calls). A member with no answer
+// the host set for it (host side: AndroidJavaObject.answers). A member with no answer
 // gives the default value, or, for a Java object, a stand-in object named by the path it came from.
 using System;
 using System.Collections.Generic;
@@ -16,7 +16,6 @@ namespace UnityEngine
         public static readonly Dictionary<string, Func<object[], object>> answers = new Dictionary<string, Func<object[], object>>();
 
         /// <summary>Host side: every call made, in order, as "className.member(arguments)".</summary>
-        public static readonly List<string> calls = new List<string>();
 
         public AndroidJavaObject(string className, params object[] args)
         {
@@ -82,7 +81,6 @@ namespace UnityEngine
             for (int i = 0; i < shown.Length; i++)
                 shown[i] = args[i] == null ? "null" : args[i].ToString();
             string call = what + "(" + string.Join(", ", shown) + ")";
-            calls.Add(call);
             EngineHost.Report("android", null, call);
         }
     }

@@ -102,12 +102,6 @@ namespace UnityEngine
             return layer >= 0 && layer < layerStates.Count ? layerStates[layer] : null;
         }
 
-        // Host's side: whether a trigger is set and not yet consumed.
-        public bool IsTriggerSet(string name)
-        {
-            return triggersSet.Contains(name);
-        }
-
         // Host's side: takes a set trigger, as a transition would; false when it was not set.
         public bool ConsumeTrigger(string name)
         {

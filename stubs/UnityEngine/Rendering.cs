@@ -21,12 +21,6 @@ namespace UnityEngine
     {
         private Vector3[] points = new Vector3[2];
 
-        public int positionCount
-        {
-            get { return points.Length; }
-            set { System.Array.Resize(ref points, value < 0 ? 0 : value); }
-        }
-
         public void SetPosition(int index, Vector3 position)
         {
             points[index] = position;
@@ -165,12 +159,6 @@ namespace UnityEngine
         public void SetColor(string propertyName, Color value)
         {
             colors[propertyName] = value;
-        }
-
-        public Texture GetTexture(string propertyName)
-        {
-            Texture value;
-            return textures.TryGetValue(propertyName, out value) ? value : null;
         }
 
         public void SetTexture(string propertyName, Texture value)
