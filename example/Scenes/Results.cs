@@ -87,11 +87,21 @@ namespace Metro2.Example
             ResultsHighlight(rig);
             GameObject screen = Build.Obj("LevelCompleted");
             screen.AddComponent<AudioSource>();
-            Build.Add<LevelCompleted>(screen,
-                "audioSource", screen,
-                "menuSelectSound", Build.Clip("MenuSelect", 0.3f),
+            Build.Set(ScreenFields(Build.Add<LevelCompleted>(screen), rig),
                 "typewriterSound", Build.Clip("Typewriter", 0.1f),
                 "levelText", levelText,
+                "levelCompletedSecrets", secrets,
+                "levelList", new List<string>(Levels),
+                "alphaMsg", alphaMsg,
+                "alphaLevelCount", 3);
+        }
+
+        /// <summary>The fields both result screens have: their sound, the player's rig and the menu.</summary>
+        private static MonoBehaviour ScreenFields(MonoBehaviour screen, ResultsRig rig)
+        {
+            Build.Set(screen,
+                "audioSource", screen.gameObject,
+                "menuSelectSound", Build.Clip("MenuSelect", 0.3f),
                 "cameraHolder", rig.cameraHolder,
                 "crosshair", rig.crosshair,
                 "leftController", rig.left,
@@ -100,11 +110,8 @@ namespace Metro2.Example
                 "daydreamMessage", rig.daydreamMessage,
                 "daydreamPointer", rig.daydreamPointer,
                 "menuScene", Menu,
-                "levelCompletedSecrets", secrets,
-                "levelList", new List<string>(Levels),
-                "resetHeadOnStart", true,
-                "alphaMsg", alphaMsg,
-                "alphaLevelCount", 3);
+                "resetHeadOnStart", true);
+            return screen;
         }
 
         private static void LevelFailed()
@@ -121,18 +128,7 @@ namespace Metro2.Example
             ResultsHighlight(rig);
             GameObject screen = Build.Obj("LevelFailed");
             screen.AddComponent<AudioSource>();
-            Build.Add<LevelFailed>(screen,
-                "audioSource", screen,
-                "menuSelectSound", Build.Clip("MenuSelect", 0.3f),
-                "cameraHolder", rig.cameraHolder,
-                "crosshair", rig.crosshair,
-                "leftController", rig.left,
-                "rightController", rig.right,
-                "daydreamController", rig.daydreamController,
-                "daydreamMessage", rig.daydreamMessage,
-                "daydreamPointer", rig.daydreamPointer,
-                "menuScene", Menu,
-                "resetHeadOnStart", true);
+            ScreenFields(Build.Add<LevelFailed>(screen), rig);
         }
 
         /// <summary>The platform settings and the player: the head with the screen fade, the crosshair and
