@@ -41,8 +41,8 @@ namespace Metro2 {
             }
 
             PermissionRequester.instance.StartPermissionCheck();
-            // LoadScene is invoked once, one second later; if not all permissions are granted by
-            // then, nothing here loads the scene.
+            // LoadScene is invoked one second later, and again each second until all permissions
+            // are granted.
             Invoke("LoadScene", 1);
         }
 
@@ -53,6 +53,8 @@ namespace Metro2 {
         void LoadScene() {
             if(PermissionRequester.instance.allPermissionGranted) {
                 SceneManager.LoadScene(nextScene);
+            } else {
+                Invoke("LoadScene", 1);
             }
         }
 

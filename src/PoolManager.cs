@@ -128,6 +128,8 @@ namespace Metro2
                 }
                 else
                 {
+                    // A reused copy drops the deadlines left from its earlier use.
+                    destroyableObjects.RemoveAll(i => i.gameObject == obj);
                     obj.transform.parent = parent;
                     obj.transform.position = position;
                     obj.transform.rotation = rotation;

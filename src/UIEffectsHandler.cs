@@ -112,6 +112,8 @@ public class UIEffectsHandler : MonoBehaviour
 
                 yield return new WaitForFixedUpdate();
             }
+            // Ends on the curve's last value, which the loop's steps may skip.
+            effect.uiElement.color = new Color(effect.uiElement.color.r, effect.uiElement.color.g, effect.uiElement.color.b, fadeType.curve.Evaluate(fadeType.curve.keys[fadeType.curve.length - 1].time));
             // Only a fade that ends fully transparent disables the element and, if asked, its
             // parent canvas.
             if(effect.uiElement.color.a <= 0)

@@ -282,6 +282,19 @@ namespace Metro2.Tests
         }
 
         [Fact]
+        public void AFadeOutEndsOnItsCurvesLastValueAndDisablesTheElementAndItsCanvasWhenAsked()
+        {
+            Level();
+            Text hint = Named<Text>("TutorialHint");
+            Canvas canvas = hint.GetComponentInParent<Canvas>();
+            UIEffectsHandler.instance.CreateUIEffect(UIEffectTypes.FadeInOut, hint, "HintFadeOut", true);
+            Play.Do("wait 0.7");
+            Assert.Equal((0f, false), (hint.color.a, hint.enabled));
+            Assert.False(canvas.gameObject.activeSelf);
+            Play.NoErrors();
+        }
+
+        [Fact]
         public void TheLoadingTextTypesOneLetterAtATimeWithItsSoundAndFadesBeforeTheLevel()
         {
             Menu();

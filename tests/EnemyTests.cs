@@ -283,13 +283,15 @@ namespace Metro2.Tests
             Play.NoErrors();
         }
 
-        [Fact]
-        public void LookingAwayWhileTheDogLeapsLetsThePlayerEscapeBackToHisGun()
+        [Theory]
+        [InlineData(0)]
+        [InlineData(1)]
+        public void LookingAwayWhileTheDogLeapsLetsThePlayerEscapeBackToHisGunInEitherMode(int mode)
         {
-            Play.Start("Level1");
+            Play.Start("Level1", ("Mode", mode));
             EnemyDog dog = Enemy<EnemyDog>();
-            WaitUntil(() => State(dog) == EnemyStates.Attack, 10f);
-            Play.Do("wait 0.5");
+            WaitUntil(() => Sequence() != null, 10f);
+            Play.Do("wait 0.2");
             Assert.Equal("DogKill", Sequence());
             GameObject highlight = Child(LevelManager.instance.actionPlayer.transform, "Highlight");
             Assert.True(highlight.activeSelf);
@@ -300,6 +302,23 @@ namespace Metro2.Tests
             Assert.True(Heard("EnemyExplosion"));
             Play.Do("wait 2");
             Assert.Equal("Level1", EngineHost.sceneName);
+            Play.NoErrors();
+        }
+
+        [Fact]
+        public void AMarkedSpiderShotOutOfItsExecutionsAttacksAsAnUnmarkedOne()
+        {
+            Play.Start("Level2");
+            Play.Do("wait 0.5");
+            Enemy<EnemyDuck>().GetComponent<EnemyDamageModel>().SelfDestruct();
+            Enemy<EnemyKollie>().GetComponent<EnemyDamageModel>().SelfDestruct();
+            EnemySpider spider = Enemy<EnemySpider>();
+            LookAtWhenInRange(spider);
+            Play.Do(PromptedSwipe(), "look 0 0");
+            Shoot(Part(spider, "Body"), 2);
+            Assert.Empty(spider.GetComponent<EnemyDamageModel>().GetAvailableExecutions());
+            WaitUntil(() => Sequence() != null, 10f);
+            Assert.Equal("SpiderKill", Sequence());
             Play.NoErrors();
         }
 

@@ -32,6 +32,15 @@ namespace Metro2.Tests
         }
 
         [Fact]
+        public void AGrantMadeLongAfterTheDenialStillLoadsTheMenu()
+        {
+            Play.Start(Game.LogoScene);
+            Play.Do("permission deny", "wait 2.2", "click", "wait 4", "permission grant", "click", "wait 2");
+            Assert.Equal(Scenes.Menu, EngineHost.sceneName);
+            Play.NoErrors();
+        }
+
+        [Fact]
         public void TheFirstStartAsksTheModeThenTheDifficultyThenOpensTheMenu()
         {
             InMenu();

@@ -185,6 +185,17 @@ namespace Metro2.Tests
         }
 
         [Fact]
+        public void AfterHandednessChangesOnePressIsStillOneEvent()
+        {
+            Inventory inv = Level(("Weapon", 1));
+            inv.pistol.magazine = 0;
+            Ready();
+            Play.Do("handedness left", "handedness right", "aim 0 10", "click", "wait 0.5");
+            Assert.Equal(1, Count("[sound] EmptyGun (Pistol)"));
+            Play.NoErrors();
+        }
+
+        [Fact]
         public void ReloadsFillTheMagazineFromReserveAtOnceOrOneShellAtATimeUntilAShotEndsItAndTheGunDipsAndComesBack()
         {
             Inventory inv = Level();
@@ -366,6 +377,20 @@ namespace Metro2.Tests
             Assert.True(LevelManager.instance.actionPlayer.activeInHierarchy);
             Play.Do("wait 5");
             Assert.Equal(Scenes.Failed, EngineHost.sceneName);
+            Play.NoErrors();
+        }
+
+        [Fact]
+        public void AGrenadeFiredBeforeItsPooledCopyWasFiveSecondsOldFliesItsOwnLifetime()
+        {
+            Level();
+            Ready();
+            Play.Do("swipe down", "wait 1", "aim 0 80", "click", "wait 0.2");
+            GameObject grenade = PoolManager.instance.pool.Find(p => p.prefab.name == "Grenade").pool.Find(o => o.activeSelf);
+            Play.Do("wait 3");
+            Assert.True(grenade.activeSelf);
+            Play.Do("wait 2");
+            Assert.False(grenade.activeSelf);
             Play.NoErrors();
         }
 

@@ -529,6 +529,18 @@ namespace Metro2.Controller
             else if (currentController == ControllerType.DaydreamLeft ||
                      currentController == ControllerType.DaydreamRight)
             {
+                if (!init)
+                {
+                    // Both hands are the same device, so a switch removes the other hand's handlers.
+                    DaydreamController.instance.OnTrigger -= OnFire;
+                    DaydreamController.instance.OnBtnOne -= OnReload;
+                    DaydreamController.instance.OnSwipeUp -= OnUp;
+                    DaydreamController.instance.OnSwipeDown -= OnDown;
+                    DaydreamController.instance.OnSwipeLeft -= OnLeft;
+                    DaydreamController.instance.OnSwipeRight -= OnRight;
+                    DaydreamController.instance.OnBack -= OnBack;
+                }
+
                 DaydreamController.instance.OnTrigger += OnFire;
                 DaydreamController.instance.OnBtnOne += OnReload;
                 DaydreamController.instance.OnSwipeUp += OnUp;

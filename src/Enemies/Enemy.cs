@@ -194,12 +194,17 @@ namespace Metro2.Enemies {
         }
 
         /// <summary>
-        /// Assumes an EnemyDamageModel sits on the same object and at least one execution is
-        /// available. An empty list would make the index lookup fail.
+        /// Assumes an EnemyDamageModel sits on the same object. With no execution left, the mark is
+        /// dropped and the enemy attacks as an unmarked one does.
         /// </summary>
         protected virtual void StartExecution() {
             EnemyDamageModel damageModel = GetComponent<EnemyDamageModel>();
             List<string> executions = damageModel.GetAvailableExecutions();
+            if(executions.Count == 0) {
+                markedForExecution = false;
+                Attack();
+                return;
+            }
             LevelManager.instance.playersHandler.SwitchToActionPlayer(executions[Random.Range(0, executions.Count)], transform);
         }
 

@@ -209,6 +209,12 @@ namespace Metro2.Enemies
 
 			// An execution is picked at random from the names the damage model lists as available.
 			List<string> availableExecutions = damageModel.GetAvailableExecutions();
+			if (availableExecutions.Count == 0)
+			{
+				markedForExecution = false;
+				Attack();
+				return;
+			}
 			LevelManager.instance.playersHandler.SwitchToActionPlayer(actionPrefix + availableExecutions[Random.Range(0, availableExecutions.Count)], transform);
 		}
 	}

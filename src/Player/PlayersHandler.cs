@@ -155,6 +155,18 @@ namespace Metro2.Player
 
             SetInputState(false);
             GlobalEventsAndFlags.instance.AttackEnabled = false;
+
+            // In comfort mode the action player's overlay is locked and fades no more, so the
+            // switch runs on the next frame.
+            if (actionPlayerScreenOverlay.disable)
+            {
+                Invoke("ComfortModePlayerChange", 0f);
+            }
+        }
+
+        private void ComfortModePlayerChange()
+        {
+            ScreenFadedOutPlayerChange(gameObject, null);
         }
 
         // Switch to the action player
