@@ -41,6 +41,27 @@ namespace Metro2.Tests
         }
 
         [Fact]
+        public void Mission2PlayedFromTheMenuEndsOnAWorkingCompletedScreen()
+        {
+            Play.Start(Scenes.Menu, ("FirstStart", 0), ("UnlockedLevel", 1));
+            Play.GrantStorage();
+            Play.Do("wait 5");
+            Play.Click("Next");
+            Play.Click("Play", "wait 7");
+            Assert.Equal(Scenes.Levels[1], EngineHost.sceneName);
+            LevelManager.instance.SecretFound();
+            LevelManager.instance.LevelCompleted();
+            Play.Do("wait 8");
+            Assert.Equal(Scenes.Completed, EngineHost.sceneName);
+            Assert.Equal(2, PlayerPrefs.GetInt("UnlockedLevel", -1));
+            Assert.Contains("Secrets found: 1/1", Play.output.ToString());
+            Assert.Contains("Game Completed", Play.output.ToString());
+            Play.Click("Restart", "wait 6");
+            Assert.Equal(Scenes.Levels[1], EngineHost.sceneName);
+            Play.NoErrors();
+        }
+
+        [Fact]
         public void TheResultScreensLoadTheirScenes()
         {
             foreach (var (item, scene) in new[] { ("Restart", Scenes.Levels[0]), ("Next", Scenes.Levels[1]), ("Menu", Scenes.Menu) })

@@ -5,8 +5,9 @@
 // completion prompt at the end of the line, and the content (LevelContent.cs).
 //
 // Level1 starts the progression data and goes on to Level2, which restores the weapons from it
-// (the completed and failed screens destroy that data, so Level2 follows Level1 directly); Level2
-// ends in the completed screen. Played on its own, Level2 uses a record of its own.
+// (the menu and the completed and failed screens destroy that data, so it is kept only when Level2
+// follows Level1 directly); Level2 ends in the completed screen. Played on its own, Level2 starts
+// mission 2 and so its own record.
 using System.Collections.Generic;
 using HutongGames.PlayMaker;
 using HutongGames.PlayMaker.Actions;
@@ -99,7 +100,8 @@ namespace Metro2.Example
             Build.Obj("DelayedMethodCaller").AddComponent<DelayedMethodCaller>();
             Build.Obj("FIFO_SCH").AddComponent<FIFO_SCH>();
 
-            // The level manager, and the spawner that makes the player and initialises both.
+            // The level manager, and the spawner that makes the player and initialises both. Level2
+            // restores the record Level1 kept; played on its own it starts one.
             GameObject progression = EngineHost.Prefab("LevelProgressionData");
             Build.Add<LevelProgressionData>(progression, "hideHUD", false);
             LevelManager manager = Build.Add<LevelManager>(Build.Obj("LevelManager"),
@@ -108,7 +110,7 @@ namespace Metro2.Example
                 "failScene", Failed,
                 "menuScene", Menu,
                 "clearWeapons", false,
-                "createProgressionData", index == 0,
+                "createProgressionData", index == 0 || Object.FindObjectOfType<LevelProgressionData>() == null,
                 "progressionData", progression,
                 "fadeMaterial", Build.Material("ScreenFade"),
                 "forceDisableWeaponHandling", false);
@@ -187,14 +189,6 @@ namespace Metro2.Example
             for (int i = index + 1; i < LevelSecretCounts.Length; i++)
                 secrets += LevelSecretCounts[i];
             Build.Set(manager, "secretCount", secrets);
-            if (index > 0)
-            {
-                // The level's own record, for when it is played on its own (from the menu or the
-                // completed screen, which destroy the data kept from the level before). Coming
-                // from that level, the kept record is the one LevelManager finds (it was made first).
-                Build.Add<LevelProgressionData>(Build.Obj("LevelProgressionData"),
-                    "hideHUD", false, "levelName", Levels[index], "secretCount", content.GetComponentsInChildren<LevelSecret>(true).Length);
-            }
 
             // The completion prompt at the end of the line, with the arrow rising over the exit.
             GameObject completionObject = Build.Obj("LevelCompletion", (Transform)null, new Vector3(0f, 0f, end));
