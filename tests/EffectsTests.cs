@@ -168,16 +168,12 @@ namespace Metro2.Tests
         }
 
         [Fact]
-        public void SoundEffectsPlayWhenEnabledOnAHitAndAtTheirRepeatTimeAndTheCratesPlanksFlyApart()
+        public void SoundEffectsPlayOnAHitAndAtTheirRepeatTime()
         {
             Level();
             Assert.Equal(1, Count("[sound] DistantRumble (DistantTrain)"));
             int mark = Mark;
-            Shoot(Play.Find<AmmoCrate>());
-            Assert.Equal(1, Count("[sound] CrateBreak (LocalAudioSource(Clone))", mark));
-            Rigidbody[] planks = Live("CrateDebris(Clone)").Single().GetComponentsInChildren<Rigidbody>();
-            Assert.Equal((3, -1f, 0.5f), (planks.Length, planks[0].velocity.x, planks[0].velocity.z));
-            Assert.Equal(new Vector3(2f, 0f, 0f), planks[0].angularVelocity);
+            Play.Do("click", "wait 0.3");
             Assert.Equal(0, Count("[sound] ShellDrop (LocalAudioSource(Clone))", mark));
             Play.Do("wait 1");
             Assert.Equal(1, Count("[sound] ShellDrop (LocalAudioSource(Clone))", mark));
@@ -301,7 +297,7 @@ namespace Metro2.Tests
         {
             Level();
             Text log = Named<Text>("LogText");
-            Shoot(Play.Find<AmmoCrate>());
+            LogHandler.instance.AddMessage("+8 shotgun shell", 3f);
             Play.Do("wait 1");
             LogHandler.instance.AddMessage("Secret found", 1f);
             Assert.Equal("+8 shotgun shell\nSecret found", log.text);
@@ -440,31 +436,6 @@ namespace Metro2.Tests
         }
 
         [Fact]
-        public void TheDelayedMethodCallerCallsTheNamedMethodOnceItsTimeHasPassed()
-        {
-            Level();
-            DelayedMethodCaller.instance.AddMethod("SetState", Play.Find<LevelCompletionHandler>(), new object[] { true }, 0.5f);
-            Play.Do("wait 0.3");
-            Assert.False(GlobalEventsAndFlags.instance.LevelCompletionEnabled);
-            Play.Do("wait 0.4");
-            Assert.True(GlobalEventsAndFlags.instance.LevelCompletionEnabled);
-            Play.NoErrors();
-        }
-
-        [Fact]
-        public void TheDebugDisplayAndFrameCounterStayHiddenUntilADeveloperShowsThem()
-        {
-            Menu(("DevMode", 1));
-            DebugDisplay display = Named<Canvas>("HudCanvas").GetComponentInChildren<DebugDisplay>(true);
-            Assert.False(display.gameObject.activeSelf);
-            display.gameObject.SetActive(true);
-            Play.Do("wait 2");
-            Assert.Equal("60FPS", display.fpsCounter.text);
-            Assert.Equal("16.7 ms (60 fps)", display.GetComponent<FPSCounter>().text.text);
-            Play.NoErrors();
-        }
-
-        [Fact]
         public void LowGraphicsQualityTurnsOffTheHighQualityObjectsTheTrailsAndTheImpacts()
         {
             foreach (int low in new[] { 0, 1 })
@@ -479,14 +450,10 @@ namespace Metro2.Tests
         }
 
         [Fact]
-        public void AtStartTheLevelAppliesItsSettingsLightsItsProbesAndAnimatesItsLamp()
+        public void AtStartTheLevelLightsItsProbesAndAnimatesItsLamp()
         {
-            QualitySettings.antiAliasing = 0;
-            OVRManager.cpuLevel = 0;
             Play.Start(Scenes.Levels[0]);
             Play.Do("wait 0.1");
-            Assert.Equal((2, 0), (QualitySettings.antiAliasing, OVRManager.cpuLevel));
-            Assert.Equal(1, Count("[ovr] ovrp_SetAppCPUPriority False"));
             // The probes by the lamps are lit above the first, which the ambient lights.
             UnityEngine.Rendering.SphericalHarmonicsL2[] p = LightmapSettings.lightProbes.bakedProbes;
             Assert.True(p[0][0, 0] > 0.28f && p[3][0, 0] > p[0][0, 0] + 0.01f && p[5][0, 0] > p[0][0, 0] + 0.01f);

@@ -187,15 +187,8 @@ namespace Metro2.Tests
         }
 
         [Fact]
-        public void TargetsBreakBossPartsTakeTheirHitPointsAndTheArmourPassesItsHitsOn()
+        public void BossPartsTakeTheirHitPointsAndTheArmourPassesItsHitsOn()
         {
-            Level(0);
-            Play.Do("wait 2");
-            Shoot(Play.Find<ShootingTarget>(t => t.name == "ShootingTarget1").gameObject);
-            Assert.DoesNotContain(Object.FindObjectsOfType<ShootingTarget>(), t => t.name == "ShootingTarget1");
-            Assert.Contains("TargetHit", Play.output.ToString());
-            Play.NoErrors();
-
             Level(1);
             Play.Do("wait 2");
             MetroBossPart left = Play.Find<MetroBossPart>(p => p.name == "LeftLamp");

@@ -320,7 +320,9 @@ namespace Metro2.Tests
             Assert.Equal((6, 20), (inv.shotgun.magazine, inv.shotgun.ammo));
             Assert.Equal("+8 shotgun shell", Play.Find<LogHandler>().logText.text);
             Assert.False(Exists("ShotgunCrate"));
-            Assert.True(Exists("CrateDebris(Clone)"));
+            Rigidbody[] planks = Named("CrateDebris(Clone)").GetComponentsInChildren<Rigidbody>();
+            Assert.Equal((3, -1f, 0.5f), (planks.Length, planks[0].velocity.x, planks[0].velocity.z));
+            Assert.Equal(new Vector3(2f, 0f, 0f), planks[0].angularVelocity);
             Assert.Contains("[sound] CrateBreak", Play.output.ToString());
             Play.Do("wait 2");
             Assert.Equal(WeaponTypes.Pistol, inv.currentWeapon);
