@@ -14,10 +14,17 @@ namespace Metro2.Tests
     {
         public static StringWriter output;
 
+        // This run's own preferences file, so that runs at once do not share one.
+        private static readonly string file = Path.Combine(Path.GetTempPath(), "metro2-test-prefs-" + Guid.NewGuid() + ".txt");
+
+        static Play()
+        {
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => File.Delete(file);
+        }
+
         /// <summary>Fresh preferences (the given ones saved first), then the named scene, built but not yet started.</summary>
         public static void Start(string scene, params (string key, int value)[] prefs)
         {
-            string file = Path.Combine(Path.GetTempPath(), "metro2-test-prefs.txt");
             File.Delete(file);
             Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", file);
             PlayerPrefs.Reload();
