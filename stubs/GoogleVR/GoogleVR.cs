@@ -104,7 +104,7 @@ public static class GvrSettings
     public static UserPrefsHandedness Handedness { get; set; } = UserPrefsHandedness.Right;
 }
 
-/// <summary>The Android permission dialog. Installed by default (Instance is not null); the host
+/// <summary>The Android permission dialog, always installed (Instance is not null); the host
 /// says which permissions are held and what the user answers to a request.</summary>
 public class GvrPermissionsRequester
 {
@@ -120,26 +120,17 @@ public class GvrPermissionsRequester
         public bool Granted { get; private set; }
     }
 
-    private static readonly GvrPermissionsRequester device = new GvrPermissionsRequester();
     private static readonly HashSet<string> granted = new HashSet<string>();
     private static readonly HashSet<string> denied = new HashSet<string>();
 
-    public static GvrPermissionsRequester Instance { get; private set; } = device;
+    public static GvrPermissionsRequester Instance { get; } = new GvrPermissionsRequester();
 
     /// <summary>Host side: what the user answers to the next requests (true: allow).</summary>
     public static bool UserGrants { get; set; } = true;
 
-    /// <summary>Host side: whether the permission plug-in is present (Instance non-null).</summary>
-    public static void SetInstalled(bool installed)
-    {
-        Instance = installed ? device : null;
-    }
-
-    /// <summary>Host side: back to the start: installed, nothing granted or denied, the user
-    /// allows, no requests made.</summary>
+    /// <summary>Host side: back to the start: nothing granted or denied, the user allows.</summary>
     public static void Reset()
     {
-        Instance = device;
         granted.Clear();
         denied.Clear();
         UserGrants = true;

@@ -1,14 +1,13 @@
 // Stand-in for the Oculus Utilities (OVRInput, OVRManager, OVRScreenFade, OVRPlugin and the native
 // call OVRP_TEST.ovrp_SetAppCPUPriority): own code written from the callers in src/, not the SDK.
-// The Gear VR remotes and the headset are devices: the host sets their state through the members
-// marked "host side", and the statics report it. Nothing is drawn.
+// The Gear VR remotes are devices the host never connects, so the statics report none; the headset
+// is a device the host sets through the members marked "host side". Nothing is drawn.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>The Gear VR remotes. "Down"/"Up" edges are seen by exactly one frame: the host presses
-/// between frames, the next frame's scripts see the edge, and the end of that frame
-/// (EngineHost.FrameEnded) clears it.</summary>
+/// <summary>The Gear VR remotes: the host connects none, so none is found and nothing reads as
+/// pressed. The end of a frame (EngineHost.FrameEnded) clears the "Down"/"Up" edges.</summary>
 public static class OVRInput
 {
     public enum Controller
@@ -104,59 +103,7 @@ public static class OVRInput
         return active;
     }
 
-    /// <summary>Host side: connects (true) or disconnects a remote (LTrackedRemote or
-    /// RTrackedRemote). A remote connected becomes the active one; when the active one goes, the
-    /// other connected remote, if any, takes over.</summary>
-    public static void SetConnected(Controller controller, bool isConnected)
-    {
-        if (controller != Controller.LTrackedRemote && controller != Controller.RTrackedRemote)
-            throw new ArgumentException("Connect LTrackedRemote or RTrackedRemote", "controller");
-        if (isConnected)
-        {
-            if (!connected.ContainsKey(controller))
-                connected[controller] = new Remote();
-            active = controller;
-        }
-        else
-        {
-            connected.Remove(controller);
-            if (active == controller)
-            {
-                active = Controller.None;
-                foreach (Controller other in connected.Keys)
-                    active = other;
-            }
-        }
-    }
-
-    /// <summary>Host side: holds (true) or releases (false) a button of a connected remote
-    /// (Active: the active one).</summary>
-    public static void SetButton(Controller controller, Button button, bool held)
-    {
-        Remote remote = Require(controller);
-        if (held && remote.held.Add(button))
-            remote.down.Add(button);
-        else if (!held && remote.held.Remove(button))
-            remote.up.Add(button);
-    }
-
-    /// <summary>Host side: a finger on (true) or off the remote's touchpad.</summary>
-    public static void SetTouch(Controller controller, Touch touch, bool touching)
-    {
-        Remote remote = Require(controller);
-        if (touching)
-            remote.touched.Add(touch);
-        else
-            remote.touched.Remove(touch);
-    }
-
-    /// <summary>Host side: the remote's orientation, before any recentering.</summary>
-    public static void SetRotation(Controller controller, Quaternion rotation)
-    {
-        Require(controller).rotation = rotation;
-    }
-
-    /// <summary>Host side: no remote connected, no recentering counted.</summary>
+    /// <summary>Host side: no remote connected.</summary>
     public static void Reset()
     {
         connected.Clear();
@@ -183,14 +130,6 @@ public static class OVRInput
         connected.TryGetValue(Resolve(controller), out remote);
         return remote;
     }
-
-    private static Remote Require(Controller controller)
-    {
-        Remote remote = Find(controller);
-        if (remote == null)
-            throw new InvalidOperationException("OVRInput: " + controller + " is not connected");
-        return remote;
-    }
 }
 
 /// <summary>The headset.</summary>
@@ -213,22 +152,12 @@ public static class OVRManager
     }
 }
 
-/// <summary>Fades the view in from black when it starts: its fade level goes from 1 to 0 over
-/// fadeTime seconds. Nothing is drawn.</summary>
+/// <summary>The screen fade, which in the headset fades the view in from black when it starts.
+/// Nothing is drawn.</summary>
 public class OVRScreenFade : MonoBehaviour
 {
     public float fadeTime = 2.0f;
     public Color fadeColor = new Color(0f, 0f, 0f, 1f);
-
-    /// <summary>1 is fully covered, 0 clear.</summary>
-    public float currentAlpha { get; private set; } = 1f;
-
-    private void Update()
-    {
-        if (currentAlpha <= 0f)
-            return;
-        currentAlpha = fadeTime > 0f ? Mathf.Clamp01(currentAlpha - Time.deltaTime / fadeTime) : 0f;
-    }
 }
 
 public static class OVRPlugin
@@ -251,12 +180,8 @@ public enum Bool
 /// <summary>A direct call into the native Oculus plug-in.</summary>
 public static class OVRP_TEST
 {
-    /// <summary>Host side: the last value the game passed, null if none.</summary>
-    public static Bool? AppCPUPriority { get; private set; }
-
     public static void ovrp_SetAppCPUPriority(Bool priority)
     {
-        AppCPUPriority = priority;
         EngineHost.Report("ovr", null, "ovrp_SetAppCPUPriority " + priority);
     }
 }

@@ -1,29 +1,19 @@
 // Stand-in for Unity's Android JNI bridge (UnityEngine.AndroidJavaObject, AndroidJavaClass): own
 // code written from the callers in src/, not the engine. There is no Android device or Java VM
-// here: every call is recorded (and reported as "android"), and what a Java member answers is what
-// the host set for it (host side: AndroidJavaObject.answers). A member with no answer
-// gives the default value, or, for a Java object, a stand-in object named by the path it came from.
-using System;
-using System.Collections.Generic;
-
+// here: every call is reported (as "android"), and a Java member gives the default value, or, for
+// a Java object, a stand-in object named by the path it came from.
 namespace UnityEngine
 {
     public class AndroidJavaObject
     {
-        /// <summary>Host side: what the device answers, by "className.member"; the function gets
-        /// the call's arguments. Java objects handed out without an answer are named by their path,
-        /// e.g. "com.unity3d.player.UnityPlayer.currentActivity".</summary>
-        public static readonly Dictionary<string, Func<object[], object>> answers = new Dictionary<string, Func<object[], object>>();
-
-        /// <summary>Host side: every call made, in order, as "className.member(arguments)".</summary>
-
         public AndroidJavaObject(string className, params object[] args)
         {
             this.className = className;
             Record("new " + className, args);
         }
 
-        internal AndroidJavaObject(string className, bool record)
+        /// <summary>A class, or an object got from a Java member: its making is not reported.</summary>
+        internal AndroidJavaObject(string className)
         {
             this.className = className;
         }
@@ -60,18 +50,8 @@ namespace UnityEngine
         {
             string key = className + "." + member;
             Record(key, args);
-            Func<object[], object> answer;
-            if (answers.TryGetValue(key, out answer))
-            {
-                object value = answer(args);
-                if (value == null)
-                    return default(T);
-                if (value is T typed)
-                    return typed;
-                return (T)Convert.ChangeType(value, typeof(T));
-            }
             if (typeof(T) == typeof(AndroidJavaObject))
-                return (T)(object)new AndroidJavaObject(key, false);
+                return (T)(object)new AndroidJavaObject(key);
             return default(T);
         }
 
@@ -87,7 +67,7 @@ namespace UnityEngine
 
     public class AndroidJavaClass : AndroidJavaObject
     {
-        public AndroidJavaClass(string className) : base(className, false)
+        public AndroidJavaClass(string className) : base(className)
         {
         }
     }

@@ -28,13 +28,10 @@ namespace UnityEngine.Video
         public event EventHandler loopPointReached;
 
         private VideoClip currentClip;
-        private bool prepared;
         private bool preparing;
         private int prepareFrame;   // the frame in which Prepare was asked for
         private bool playing;
         private double position;
-
-        public bool isLooping { get; set; }
 
         // Assigning another clip stops the player and drops what was prepared.
         public VideoClip clip
@@ -49,11 +46,6 @@ namespace UnityEngine.Video
                 Stop();
                 currentClip = value;
             }
-        }
-
-        public bool isPrepared
-        {
-            get { return prepared; }
         }
 
         public bool isPlaying
@@ -83,7 +75,6 @@ namespace UnityEngine.Video
             {
                 return;
             }
-            prepared = true;
             playing = true;
             EngineHost.Report("video", this, currentClip.name);
         }
@@ -91,7 +82,6 @@ namespace UnityEngine.Video
         public void Stop()
         {
             playing = false;
-            prepared = false;
             preparing = false;
             position = 0;
         }
@@ -105,7 +95,6 @@ namespace UnityEngine.Video
             if (preparing && EngineHost.frameCount > prepareFrame)
             {
                 preparing = false;
-                prepared = true;
                 EventHandler handler = prepareCompleted;
                 if (handler != null)
                 {
@@ -114,8 +103,7 @@ namespace UnityEngine.Video
             }
         }
 
-        // At the clip's end a looping player wraps around; any other stops. Both raise
-        // loopPointReached.
+        // At the clip's end the player stops and raises loopPointReached.
         private void Advance(float dt)
         {
             position += dt;
@@ -124,15 +112,8 @@ namespace UnityEngine.Video
             {
                 return;
             }
-            if (isLooping && length > 0)
-            {
-                position %= length;
-            }
-            else
-            {
-                playing = false;
-                position = 0;
-            }
+            playing = false;
+            position = 0;
             EventHandler handler = loopPointReached;
             if (handler != null)
             {
