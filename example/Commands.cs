@@ -1,4 +1,5 @@
-// The typed commands: each drives the Daydream controller, the headset or the clock, and runs frames.
+// The typed commands: each drives the Daydream controller, the head, the phone or the clock, and
+// runs frames.
 using System;
 using System.Globalization;
 using UnityEngine;
@@ -57,14 +58,6 @@ namespace Metro2.Example
                     return true;
                 case "handedness right":
                     GvrSettings.Handedness = GvrSettings.UserPrefsHandedness.Right;
-                    Frames(2);
-                    return true;
-                case "headset on":
-                    OVRManager.SetMounted(true);
-                    Frames(2);
-                    return true;
-                case "headset off":
-                    OVRManager.SetMounted(false);
                     Frames(2);
                     return true;
                 case "permission grant":

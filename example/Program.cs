@@ -1,6 +1,6 @@
 // The start: plays the engine's part. It registers the scenes, starts in the logo scene, and runs
-// typed commands on standard input that drive the Daydream controller and the headset, printing
-// what the game does as it happens.
+// typed commands on standard input that drive the Daydream controller, the head and the phone,
+// printing what the game does as it happens.
 using System;
 
 namespace Metro2.Example

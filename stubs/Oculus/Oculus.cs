@@ -1,7 +1,7 @@
 // Stand-in for the Oculus Utilities (OVRInput, OVRManager, OVRScreenFade, OVRPlugin and the native
 // call OVRP_TEST.ovrp_SetAppCPUPriority): own code written from the callers in src/, not the SDK.
-// The Gear VR remotes are devices the host never connects, so the statics report none; the headset
-// is a device the host sets through the members marked "host side". Nothing is drawn.
+// No Gear VR remote is connected and the headset is never put on or taken off here; the members
+// marked "host side" are the host's. Nothing is drawn.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -135,21 +135,13 @@ public static class OVRInput
 /// <summary>The headset.</summary>
 public static class OVRManager
 {
-    public static event Action HMDMounted;
-    public static event Action HMDUnmounted;
+    /// <summary>The headset is never put on or taken off here, so the handlers are not kept.</summary>
+    public static event Action HMDMounted { add { } remove { } }
+    public static event Action HMDUnmounted { add { } remove { } }
 
     /// <summary>The CPU and GPU clock levels the game asked for.</summary>
     public static int cpuLevel { get; set; }
     public static int gpuLevel { get; set; }
-
-    /// <summary>Host side: the user puts the headset on (true) or takes it off (false).</summary>
-    public static void SetMounted(bool mounted)
-    {
-        EngineHost.Report("ovr", null, mounted ? "HMDMounted" : "HMDUnmounted");
-        Action handler = mounted ? HMDMounted : HMDUnmounted;
-        if (handler != null)
-            handler();
-    }
 }
 
 /// <summary>The screen fade, which in the headset fades the view in from black when it starts.
