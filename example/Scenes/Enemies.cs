@@ -3,7 +3,7 @@
 // EnemyBodyPartHandler on each part's bone, one model per phase and a stump), a model with the
 // Animator and an AnimatorEventTransmitter sending the clip events to the enemy, an align point at
 // the feet and, for enemies with executions, a sphere on the Execution layer that the execution
-// HUD looks for. Also the effect prefabs they spawn, and the engine's off-mesh link.
+// HUD looks for. Also the effect prefabs they spawn.
 using System.Collections.Generic;
 using Metro2.Enemies;
 using UnityEngine;
@@ -370,36 +370,6 @@ namespace Metro2.Example
                 "destroyExplosion", EnemyExplosion(), "duckObject", hover, "flyDistanceFromCenter", new Vector2(0.5f, 0.3f),
                 "smoke", smoke, "rotorSound", "DuckRotor");
             return root;
-        }
-    }
-
-    /// <summary>
-    /// The engine's off-mesh link (the OffMeshLink component): an agent whose way to its destination
-    /// crosses the link from its start is put on it and jumps to its end. The stand-in agent has no
-    /// path, so here: an agent within width of the start whose destination is nearer the end.
-    /// </summary>
-    public sealed class OffMeshLink : MonoBehaviour
-    {
-        public Transform startTransform;
-        public Transform endTransform;
-        public float width = 1f;
-
-        private void Update()
-        {
-            Vector3 start = startTransform.position;
-            Vector3 end = endTransform.position;
-            foreach (NavMeshAgent agent in FindObjectsOfType<NavMeshAgent>())
-            {
-                if (!agent.enabled || !agent.updatePosition || agent.isOnOffMeshLink || agent.speed <= 0f)
-                    continue;
-                if (Flat(agent.transform.position, start) <= width && Flat(agent.destination, end) < Flat(agent.destination, start))
-                    agent.SetOffMeshLink(start, end);
-            }
-        }
-
-        private static float Flat(Vector3 a, Vector3 b)
-        {
-            return Vector2.Distance(new Vector2(a.x, a.z), new Vector2(b.x, b.z));
         }
     }
 }

@@ -6,6 +6,7 @@ using Metro2.Enemies;
 using Metro2.Level;
 using Metro2.Player;
 using UnityEngine;
+using UnityEngine.AI;
 
 namespace Metro2.Example
 {

@@ -1,6 +1,7 @@
 // The logo scene and the main menu, built the way their scene files would hold them.
 using System.Collections.Generic;
 using HutongGames.PlayMaker;
+using HutongGames.PlayMaker.Actions;
 using Metro2.Player;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,7 +1,8 @@
-// Stand-in for the PlayMaker plug-in (HutongGames.PlayMaker and PlayMakerFSM): own code written
-// from the callers in src/, not the plug-in. There is no FSM editor or graph here: the scene's FSM
-// is the host's part. Its scene builder says what each event does (PlayMakerFSM.On) and runs the
-// actions of a state (PlayMakerFSM.RunState / ExitState).
+// Stand-in for the PlayMaker plug-in (HutongGames.PlayMaker, PlayMakerFSM and three of its own
+// actions in HutongGames.PlayMaker.Actions): own code written from the callers in src/ and the
+// example, not the plug-in. There is no FSM editor or graph here: the scene's FSM is the host's
+// part. Its scene builder says what each event does (PlayMakerFSM.On) and runs the actions of a
+// state (PlayMakerFSM.RunState / ExitState).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -484,5 +485,85 @@ public class PlayMakerFSM : MonoBehaviour
     private void Update()
     {
         fsm.UpdateState();
+    }
+}
+
+namespace HutongGames.PlayMaker.Actions
+{
+    /// <summary>PlayMaker's Get Main Camera: stores the main camera's object in a variable.</summary>
+    public sealed class GetMainCameraAction : FsmStateAction
+    {
+        public FsmGameObject storeGameObject;
+
+        public override void OnEnter()
+        {
+            storeGameObject.Value = Camera.main != null ? Camera.main.gameObject : null;
+            Finish();
+        }
+    }
+
+    /// <summary>PlayMaker's Float Interpolate: moves a float variable linearly to a value over a
+    /// time, then (the frame after, so that actions reading it see the last value) sends its event.</summary>
+    public sealed class FloatInterpolateAction : FsmStateAction
+    {
+        public FsmFloat fromFloat;
+        public FsmFloat toFloat;
+        public FsmFloat storeResult;
+        public float time;
+        public FsmEvent finishEvent;
+        private float elapsed;
+        private bool done;
+
+        public override void OnEnter()
+        {
+            elapsed = 0f;
+            done = false;
+            storeResult.Value = fromFloat.Value;
+        }
+
+        public override void OnUpdate()
+        {
+            if (done)
+            {
+                Finish();
+                Fsm.Event(finishEvent);
+                return;
+            }
+            elapsed += Time.deltaTime;
+            storeResult.Value = Mathf.Lerp(fromFloat.Value, toFloat.Value, time > 0f ? elapsed / time : 1f);
+            done = elapsed >= time;
+        }
+    }
+
+    /// <summary>PlayMaker's Call Method (with a Bool Test on its result): calls a method of a scene
+    /// component once (interval below 0), or again at an interval (0: every frame) until it returns
+    /// true, then sends the event.</summary>
+    public sealed class CallMethodAction : FsmStateAction
+    {
+        public System.Func<bool> method;
+        public float interval;
+        public FsmEvent trueEvent;
+        private float next;
+
+        public override void OnEnter()
+        {
+            Call();
+        }
+
+        public override void OnUpdate()
+        {
+            if (Time.time >= next)
+                Call();
+        }
+
+        private void Call()
+        {
+            next = Time.time + interval;
+            bool result = method();
+            if (interval < 0f || result)
+                Finish();
+            if (result)
+                Fsm.Event(trueEvent);
+        }
     }
 }

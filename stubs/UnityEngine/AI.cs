@@ -1,7 +1,7 @@
-// Stand-in for the Unity engine's navigation (UnityEngine.AI.NavMeshAgent, OffMeshLinkData): own
-// code written from the callers in src/, not the engine. There is no navigation mesh: an agent
-// walks in a straight line toward its destination, and an off-mesh link is whatever the host
-// puts the agent on.
+// Stand-in for the Unity engine's navigation (UnityEngine.AI.NavMeshAgent, OffMeshLink,
+// OffMeshLinkData): own code written from the callers in src/ and the example, not the engine.
+// There is no navigation mesh: an agent walks in a straight line toward its destination, and an
+// off-mesh link puts an agent near its start on it.
 namespace UnityEngine.AI
 {
     public struct OffMeshLinkData
@@ -73,9 +73,9 @@ namespace UnityEngine.AI
             }
         }
 
-        // Host's side (not called by src/): puts the agent on an off-mesh link. The agent then
-        // crosses it in a straight line at its speed and leaves it on reaching endPos.
-        public void SetOffMeshLink(Vector3 startPos, Vector3 endPos)
+        // The OffMeshLink component puts the agent on its link. The agent then crosses it in a
+        // straight line at its speed and leaves it on reaching endPos.
+        internal void SetOffMeshLink(Vector3 startPos, Vector3 endPos)
         {
             onLink = true;
             linkStart = startPos;
@@ -110,6 +110,36 @@ namespace UnityEngine.AI
             {
                 onLink = false;
             }
+        }
+    }
+
+    /// <summary>
+    /// An off-mesh link: an agent whose way to its destination crosses the link from its start is
+    /// put on it and jumps to its end. The stand-in agent has no path, so here: an agent within
+    /// width of the start whose destination is nearer the end.
+    /// </summary>
+    public sealed class OffMeshLink : MonoBehaviour
+    {
+        public Transform startTransform;
+        public Transform endTransform;
+        public float width = 1f;
+
+        private void Update()
+        {
+            Vector3 start = startTransform.position;
+            Vector3 end = endTransform.position;
+            foreach (NavMeshAgent agent in FindObjectsOfType<NavMeshAgent>())
+            {
+                if (!agent.enabled || !agent.updatePosition || agent.isOnOffMeshLink || agent.speed <= 0f)
+                    continue;
+                if (Flat(agent.transform.position, start) <= width && Flat(agent.destination, end) < Flat(agent.destination, start))
+                    agent.SetOffMeshLink(start, end);
+            }
+        }
+
+        private static float Flat(Vector3 a, Vector3 b)
+        {
+            return Vector2.Distance(new Vector2(a.x, a.z), new Vector2(b.x, b.z));
         }
     }
 }
