@@ -32,6 +32,10 @@ namespace Metro2.Example
                 case "home":
                     Press(GvrControllerInput.SetHomeButton);
                     return true;
+                case "back":
+                    Input.PressKey(KeyCode.Escape);
+                    Frames(2);
+                    return true;
                 case "swipe up":
                     Swipe(new Vector2(0.5f, 0.1f));
                     return true;
