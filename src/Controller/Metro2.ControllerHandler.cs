@@ -531,14 +531,9 @@ namespace Metro2.Controller
             {
                 if (!init)
                 {
-                    // Both hands are the same device, so a switch removes the other hand's handlers.
-                    DaydreamController.instance.OnTrigger -= OnFire;
-                    DaydreamController.instance.OnBtnOne -= OnReload;
-                    DaydreamController.instance.OnSwipeUp -= OnUp;
-                    DaydreamController.instance.OnSwipeDown -= OnDown;
-                    DaydreamController.instance.OnSwipeLeft -= OnLeft;
-                    DaydreamController.instance.OnSwipeRight -= OnRight;
-                    DaydreamController.instance.OnBack -= OnBack;
+                    // Both hands are the same device, so a switch first removes the other hand's
+                    // handlers, as OnDisable does for the current one.
+                    OnDisable();
                 }
 
                 DaydreamController.instance.OnTrigger += OnFire;
