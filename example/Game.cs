@@ -35,7 +35,6 @@ namespace Metro2.Example
             GvrControllerInput.State = GvrConnectionState.Connected;
             GvrSettings.Handedness = GvrSettings.UserPrefsHandedness.Right;
             GvrPermissionsRequester.Reset();
-            OVRInput.Reset();
             EngineHost.Start(firstScene);
         }
 

@@ -3,11 +3,10 @@
 // No Gear VR remote is connected and the headset is never put on or taken off here; the members
 // marked "host side" are the host's. Nothing is drawn.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>The Gear VR remotes: the host connects none, so none is found and nothing reads as
-/// pressed. The end of a frame (EngineHost.FrameEnded) clears the "Down"/"Up" edges.</summary>
+/// <summary>The Gear VR remotes: none is connected here, so none is found, nothing reads as
+/// pressed and a rotation is the identity.</summary>
 public static class OVRInput
 {
     public enum Controller
@@ -34,101 +33,44 @@ public static class OVRInput
         PrimaryTouchpad
     }
 
-    private class Remote
-    {
-        public readonly HashSet<Button> held = new HashSet<Button>();
-        public readonly HashSet<Button> down = new HashSet<Button>();
-        public readonly HashSet<Button> up = new HashSet<Button>();
-        public readonly HashSet<Touch> touched = new HashSet<Touch>();
-        public Quaternion rotation = Quaternion.identity;
-        public float recenterYaw;
-    }
-
-    private static readonly Dictionary<Controller, Remote> connected = new Dictionary<Controller, Remote>();
-    private static Controller active = Controller.None;
-
-    static OVRInput()
-    {
-        EngineHost.FrameEnded += EndFrame;
-    }
-
     public static bool IsControllerConnected(Controller controller)
     {
-        return Find(controller) != null;
+        return false;
     }
 
-    /// <summary>From now on the remote's rotation is measured from its present heading (yaw).</summary>
+    /// <summary>With no remote there is nothing to recenter.</summary>
     public static void RecenterController(Controller controller)
     {
-        EngineHost.Report("ovr", null, "RecenterController " + Resolve(controller));
-        Remote remote = Find(controller);
-        if (remote != null)
-            remote.recenterYaw = remote.rotation.eulerAngles.y;
     }
 
     public static bool GetDown(Button button, Controller controller)
     {
-        Remote remote = Find(controller);
-        return remote != null && remote.down.Contains(button);
+        return false;
     }
 
     public static bool Get(Button button, Controller controller)
     {
-        Remote remote = Find(controller);
-        return remote != null && remote.held.Contains(button);
+        return false;
     }
 
     public static bool GetUp(Button button, Controller controller)
     {
-        Remote remote = Find(controller);
-        return remote != null && remote.up.Contains(button);
+        return false;
     }
 
     public static bool Get(Touch touch, Controller controller)
     {
-        Remote remote = Find(controller);
-        return remote != null && remote.touched.Contains(touch);
+        return false;
     }
 
     public static Quaternion GetLocalControllerRotation(Controller controller)
     {
-        Remote remote = Find(controller);
-        if (remote == null)
-            return Quaternion.identity;
-        return Quaternion.Euler(0f, -remote.recenterYaw, 0f) * remote.rotation;
+        return Quaternion.identity;
     }
 
     public static Controller GetActiveController()
     {
-        return active;
-    }
-
-    /// <summary>Host side: no remote connected.</summary>
-    public static void Reset()
-    {
-        connected.Clear();
-        active = Controller.None;
-    }
-
-    private static void EndFrame()
-    {
-        foreach (Remote remote in connected.Values)
-        {
-            remote.down.Clear();
-            remote.up.Clear();
-        }
-    }
-
-    private static Controller Resolve(Controller controller)
-    {
-        return controller == Controller.Active ? active : controller;
-    }
-
-    private static Remote Find(Controller controller)
-    {
-        Remote remote;
-        connected.TryGetValue(Resolve(controller), out remote);
-        return remote;
+        return Controller.None;
     }
 }
 
