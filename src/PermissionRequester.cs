@@ -57,9 +57,9 @@ namespace Metro2
                 permissionWindow.SetActive(false);
                 restartWindow.SetActive(false);
                 allPermissionGranted = false;
-                // inited is set here, so a later focus gain calls CheckPermission even though no
-                // check has run yet.
-                inited = true;
+                // inited stays false until StartPermissionCheck, so a focus gain before it runs no
+                // check.
+                inited = false;
                 return;
             }
 

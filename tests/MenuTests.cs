@@ -41,6 +41,20 @@ namespace Metro2.Tests
         }
 
         [Fact]
+        public void TheLogoAsksForStorageOnlyOnceItsAnimationIsOverEvenIfTheAppRegainsFocusBefore()
+        {
+            Play.Start(Game.LogoScene);
+            Play.Do("wait 1");
+            PermissionRequester requester = Play.Find<PermissionRequester>();
+            GameObject window = Build.Get<GameObject>(requester, "permissionWindow");
+            requester.gameObject.SendMessage("OnApplicationFocus", true);
+            Assert.False(window.activeSelf);
+            Play.Do("wait 1.2");
+            Assert.True(window.activeSelf);
+            Play.NoErrors();
+        }
+
+        [Fact]
         public void TheFirstStartAsksTheModeThenTheDifficultyThenOpensTheMenu()
         {
             InMenu();
