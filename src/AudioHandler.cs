@@ -419,9 +419,9 @@ namespace Metro2
             float rate1 = currentSource.volume / length;
             float rate2 = newVolume / length;
 
-            // The loop ends only when the old source reaches zero; a length of zero gives an
-            // infinite rate, and if currentSource starts at zero the new source never fades up.
-            while (currentSource.volume > 0)
+            // The loop ends once the old source reaches zero and the new one its volume; a length
+            // of zero gives an infinite rate.
+            while (currentSource.volume > 0 || newSource.volume < newVolume)
             {
                 currentSource.volume -= rate1 * Time.fixedDeltaTime;
                 newSource.volume += rate2 * Time.fixedDeltaTime;

@@ -107,7 +107,7 @@ namespace Metro2.Tests
         }
 
         [Fact]
-        public void PlayOneAfterAnotherStartsTheSecondAtTheFirstsEndCrossfadeHandsOverAndStopGlobalStops()
+        public void PlayOneAfterAnotherStartsTheSecondAtTheFirstsEndCrossfadeHandsOverEvenFromASilentSourceAndStopGlobalStops()
         {
             Level();
             AudioHandler audio = AudioHandler.instance;
@@ -126,6 +126,11 @@ namespace Metro2.Tests
             Play.Do("wait 1.3");
             Assert.False(music.isPlaying);
             Assert.InRange(ambience.volume, 0.95f, 1.05f);
+            audio.Crossfade(music, Global, "DogBark", 1f);
+            Play.Do("wait 0.5");
+            Assert.InRange(Global.volume, 0.4f, 0.6f);
+            Play.Do("wait 0.6");
+            Assert.InRange(Global.volume, 0.95f, 1f);
             audio.Play("DogBark");
             audio.StopGlobal();
             Assert.False(Global.isPlaying);
