@@ -171,10 +171,6 @@ namespace Metro2
                     // outlive or move apart from the owner.
                     GameObject obj = PoolManager.instance.InstantiateObject(localAudioSourcePrefab, owner.transform.position, Quaternion.identity, null);
                     src = obj.GetComponent<AudioSource>();
-
-                    // Returned to the pool 0.1 seconds after the clip ends; with pitch above 1 the
-                    // clip finishes sooner, below 1 it may be cut off.
-                    PoolManager.instance.DestroyObject(obj, clip.length + .1f);
                 }
                 else
                 {
@@ -196,6 +192,11 @@ namespace Metro2
 
             src.volume = newVol;
             src.pitch = newPitch;
+
+            // A pooled local source goes back to the pool 0.1 seconds after the clip ends at this
+            // pitch.
+            if (owner != null && createLocalAudioSource)
+                PoolManager.instance.DestroyObject(src.gameObject, clip.length / Mathf.Abs(newPitch) + .1f);
 
             src.PlayOneShot(clip);
         }

@@ -114,11 +114,12 @@ namespace Metro2
 
         /// <summary>
         /// Also runs at clip end. Material alpha is left where it is, so the next Play starts the
-        /// fade from that value.
+        /// fade from that value. A clip still preparing is not started once it is ready.
         /// </summary>
         public void Stop()
         {
             isActive = false;
+            videoPlayer.prepareCompleted -= ClipLoaded;
             if (videoPlayer.isPlaying)
                 videoPlayer.Stop();
             projectorBeam.SetActive(false);
