@@ -171,10 +171,6 @@ namespace Metro2
                     // outlive or move apart from the owner.
                     GameObject obj = PoolManager.instance.InstantiateObject(localAudioSourcePrefab, owner.transform.position, Quaternion.identity, null);
                     src = obj.GetComponent<AudioSource>();
-
-                    // Returned to the pool 0.1 seconds after the clip ends; with pitch above 1 the
-                    // clip finishes sooner, below 1 it may be cut off.
-                    PoolManager.instance.DestroyObject(obj, clip.length + .1f);
                 }
                 else
                 {
@@ -196,6 +192,11 @@ namespace Metro2
 
             src.volume = newVol;
             src.pitch = newPitch;
+
+            // A pooled local source goes back to the pool 0.1 seconds after the clip ends at this
+            // pitch.
+            if (owner != null && createLocalAudioSource)
+                PoolManager.instance.DestroyObject(src.gameObject, clip.length / Mathf.Abs(newPitch) + .1f);
 
             src.PlayOneShot(clip);
         }
@@ -419,9 +420,9 @@ namespace Metro2
             float rate1 = currentSource.volume / length;
             float rate2 = newVolume / length;
 
-            // The loop ends only when the old source reaches zero; a length of zero gives an
-            // infinite rate, and if currentSource starts at zero the new source never fades up.
-            while (currentSource.volume > 0)
+            // The loop ends once the old source reaches zero and the new one its volume; a length
+            // of zero gives an infinite rate.
+            while (currentSource.volume > 0 || newSource.volume < newVolume)
             {
                 currentSource.volume -= rate1 * Time.fixedDeltaTime;
                 newSource.volume += rate2 * Time.fixedDeltaTime;
