@@ -358,6 +358,19 @@ namespace Metro2.Tests
         }
 
         [Fact]
+        public void TheCrateAddsToTheRoundsStillLoadedInAGunWithoutReserve()
+        {
+            Inventory inv = Level();
+            inv.shotgun.magazine = 2;
+            inv.shotgun.ammo = 0;
+            Ready();
+            Play.AimAt(Named("ShotgunCrate"));
+            Play.Do("click", "wait 0.3");
+            Assert.Equal((6, 4), (inv.shotgun.magazine, inv.shotgun.ammo));
+            Play.NoErrors();
+        }
+
+        [Fact]
         public void AGrenadeBurstsOnItsFirstContactAndItsBlastHitsWhatItReachesThePlayerIncluded()
         {
             Level();

@@ -64,12 +64,13 @@ namespace Metro2.Player
 			switch (type)
 			{
 			case WeaponTypes.Pistol:
-				// If the reserve is empty and this is not the weapon in hand, the pickup fills the
-				// magazine first and the remainder goes to the reserve. For example, with
-				// magazineSize 8, a pickup of 20 gives magazine 8 and ammo 12. A pickup of 5 sets
-				// magazine to 5, overwriting the old value, and leaves the reserve unchanged.
+				// If the reserve is empty and this is not the weapon in hand, the pickup and the
+				// rounds still loaded fill the magazine first and the remainder goes to the reserve.
+				// For example, with magazineSize 8 and 2 loaded, a pickup of 20 gives magazine 8
+				// and ammo 14. A pickup of 5 gives magazine 7 and leaves the reserve unchanged.
 				if (pistol.ammo == 0 && currentWeapon != WeaponTypes.Pistol)
 				{
+					amount += pistol.magazine;
 					if (amount > pistol.magazineSize)
 					{
 						pistol.magazine = pistol.magazineSize;
@@ -93,6 +94,7 @@ namespace Metro2.Player
 			case WeaponTypes.Carbine:
 				if (carbine.ammo == 0 && currentWeapon != WeaponTypes.Carbine)
 				{
+					amount += carbine.magazine;
 					if (amount > carbine.magazineSize)
 					{
 						carbine.magazine = carbine.magazineSize;
@@ -116,6 +118,7 @@ namespace Metro2.Player
 			case WeaponTypes.Shotgun:
 				if (shotgun.ammo == 0 && currentWeapon != WeaponTypes.Shotgun)
 				{
+					amount += shotgun.magazine;
 					if (amount > shotgun.magazineSize)
 					{
 						shotgun.magazine = shotgun.magazineSize;
@@ -139,6 +142,7 @@ namespace Metro2.Player
 			case WeaponTypes.GrenadeLauncher:
 				if (grenadelauncher.ammo == 0 && currentWeapon != WeaponTypes.GrenadeLauncher)
 				{
+					amount += grenadelauncher.magazine;
 					if (amount > grenadelauncher.magazineSize)
 					{
 						grenadelauncher.magazine = grenadelauncher.magazineSize;
