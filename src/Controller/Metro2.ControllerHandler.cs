@@ -484,6 +484,9 @@ namespace Metro2.Controller
                 {
                     if (!init)
                     {
+                        // A switch from the other remote removes its handlers too, as OnDisable
+                        // does for the current one, since both remotes are the same device.
+                        OnDisable();
                         TouchController.instance.OnTouchpadTap -= OnFire;
                         TouchController.instance.OnTouchpadSwipeDown -= OnReload;
                         TouchController.instance.OnTouchpadSwipeUp -= OnUp;
@@ -507,6 +510,7 @@ namespace Metro2.Controller
                 {
                     if (!init)
                     {
+                        OnDisable();
                         TouchController.instance.OnTouchpadTap -= OnFire;
                         TouchController.instance.OnTouchpadSwipeDown -= OnReload;
                         TouchController.instance.OnTouchpadSwipeUp -= OnUp;
