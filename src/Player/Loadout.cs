@@ -69,10 +69,12 @@ namespace Metro2.Player
         // Draw the first/current weapon for the Loadout
         private void DrawStartWeapon()
         {
-            if (gameObject.activeInHierarchy)
+            if (gameObject.activeInHierarchy && !checkNewWeapon)
             {
                 // The flag records the inventory subscription so OnDisable knows to undo it.
-                // Re-enabling runs this again, and OnDisable has cleared the flag in between.
+                // Re-enabling runs this again, and OnDisable has cleared the flag in between; a
+                // draw still pending from before a quick re-enable finds it set and does not
+                // subscribe again.
                 checkNewWeapon = true;
                 LevelManager.instance.inventory.NewWeapon += NewWeapon;
             }
@@ -136,6 +138,8 @@ namespace Metro2.Player
             // idle, and some ammo left.
             if (!CheckWeaponChange(newWeapon) && forced == false) { return; }
 
+            // A forced change replaces one still running, so only the last one chosen completes.
+            StopAllCoroutines();
             StartCoroutine(WeaponChangeRoutine(newWeapon));
         }
 

@@ -484,6 +484,11 @@ namespace UnityEngine
             return co;
         }
 
+        internal static void StopCoroutines(MonoBehaviour owner)
+        {
+            coroutines.RemoveAll(co => co.owner == owner);
+        }
+
         private static void ResumeCoroutines(Func<object, bool> kind)
         {
             foreach (Coroutine co in coroutines.ToArray())

@@ -392,6 +392,11 @@ namespace UnityEngine
             return EngineHost.StartCoroutine(this, routine);
         }
 
+        public void StopAllCoroutines()
+        {
+            EngineHost.StopCoroutines(this);
+        }
+
         public void Invoke(string methodName, float time)
         {
             EngineHost.AddInvoke(this, methodName, time);
