@@ -113,8 +113,8 @@ namespace Metro2.Player
 
 		/// <summary>
 		/// Points the four swipe fields at either the touch or the controller images. All eight
-		/// images are disabled and the current target alphas are carried over, so UpdateHUD fades
-		/// the new set back in from there.
+		/// images are disabled and the new set starts transparent, so UpdateHUD fades it back in
+		/// to the current target alphas.
 		/// </summary>
 		private void ControllerChanged(object sender, System.EventArgs e)
 		{
@@ -123,38 +123,38 @@ namespace Metro2.Player
 				touchSwipeUp.enabled = false;
 				contSwipeUp.enabled = false;
 				swipeUp = touchSwipeUp;
-				swipeUp.color = new Color(swipeUp.color.r, swipeUp.color.g, swipeUp.color.b, swipeUpAlpha);
+				swipeUp.color = new Color(swipeUp.color.r, swipeUp.color.g, swipeUp.color.b, 0f);
 				touchSwipeDown.enabled = false;
 				contSwipeDown.enabled = false;
 				swipeDown = touchSwipeDown;
-				swipeDown.color = new Color(swipeDown.color.r, swipeDown.color.g, swipeDown.color.b, swipeDownAlpha);
+				swipeDown.color = new Color(swipeDown.color.r, swipeDown.color.g, swipeDown.color.b, 0f);
 				touchSwipeLeft.enabled = false;
 				contSwipeLeft.enabled = false;
 				swipeLeft = touchSwipeLeft;
-				swipeLeft.color = new Color(swipeLeft.color.r, swipeLeft.color.g, swipeLeft.color.b, swipeLeftAlpha);
+				swipeLeft.color = new Color(swipeLeft.color.r, swipeLeft.color.g, swipeLeft.color.b, 0f);
 				touchSwipeRight.enabled = false;
 				contSwipeRight.enabled = false;
 				swipeRight = touchSwipeRight;
-				swipeRight.color = new Color(swipeRight.color.r, swipeRight.color.g, swipeRight.color.b, swipeRightAlpha);
+				swipeRight.color = new Color(swipeRight.color.r, swipeRight.color.g, swipeRight.color.b, 0f);
 			}
 			else
 			{
 				contSwipeUp.enabled = false;
 				touchSwipeUp.enabled = false;
 				swipeUp = contSwipeUp;
-				swipeUp.color = new Color(swipeUp.color.r, swipeUp.color.g, swipeUp.color.b, swipeUpAlpha);
+				swipeUp.color = new Color(swipeUp.color.r, swipeUp.color.g, swipeUp.color.b, 0f);
 				contSwipeDown.enabled = false;
 				touchSwipeDown.enabled = false;
 				swipeDown = contSwipeDown;
-				swipeDown.color = new Color(swipeDown.color.r, swipeDown.color.g, swipeDown.color.b, swipeDownAlpha);
+				swipeDown.color = new Color(swipeDown.color.r, swipeDown.color.g, swipeDown.color.b, 0f);
 				contSwipeLeft.enabled = false;
 				touchSwipeLeft.enabled = false;
 				swipeLeft = contSwipeLeft;
-				swipeLeft.color = new Color(swipeLeft.color.r, swipeLeft.color.g, swipeLeft.color.b, swipeLeftAlpha);
+				swipeLeft.color = new Color(swipeLeft.color.r, swipeLeft.color.g, swipeLeft.color.b, 0f);
 				contSwipeRight.enabled = false;
 				touchSwipeRight.enabled = false;
 				swipeRight = contSwipeRight;
-				swipeRight.color = new Color(swipeRight.color.r, swipeRight.color.g, swipeRight.color.b, swipeRightAlpha);
+				swipeRight.color = new Color(swipeRight.color.r, swipeRight.color.g, swipeRight.color.b, 0f);
 			}
 		}
 
