@@ -162,7 +162,7 @@ namespace Metro2
 					sphereCollider.enabled = false;
 					GameObject gameObject2 = new GameObject();
 					gameObject2.transform.position = LevelManager.instance.player.GetComponentInChildren<Camera>(true).transform.position;
-					gameObject2.transform.rotation = LevelManager.instance.player.GetComponentInChildren<Camera>(true).transform.localRotation;
+					gameObject2.transform.rotation = LevelManager.instance.player.GetComponentInChildren<Camera>(true).transform.rotation;
 					LevelManager.instance.playersHandler.SwitchToActionPlayer("DebrisKill", gameObject2.transform);
 				}
 			}

@@ -247,6 +247,39 @@ namespace Metro2.Tests
             Play.NoErrors();
         }
 
+        [Fact]
+        public void EachBlastOrDebrisKillFacesTheWayThePlayersTurnedHeadFaced()
+        {
+            // The barrel and the player's own grenade in Level1; the lightning trap, the duck and the kollie's debris in Level2.
+            foreach (string source in new[] { "Barrel", "Grenade", "Lightning", "Duck", "Debris" })
+            {
+                if (source == "Debris")
+                    KollieAlone();
+                else
+                {
+                    Play.Start(source == "Barrel" || source == "Grenade" ? "Level1" : "Level2");
+                    Play.Do("wait 0.1");
+                    Flags.EnemyAgroEnabled = source == "Duck";
+                }
+                // As a position change leaves it: the head turned to the right of the track.
+                LevelManager.instance.playersHandler.SetHeadDirection(LevelManager.instance.player, Vector3.right);
+                Play.Do("wait 2");
+                if (source == "Barrel")
+                {
+                    GameObject barrel = UnityEngine.Object.Instantiate(Play.Find<Metro2.Level.ExplosiveObject>(b => b.name == "Barrel1").gameObject,
+                        new Vector3(1.6f, 0.5f, 12f), Quaternion.identity);
+                    WaitUntil(() => LevelManager.instance.car.transform.position.z > 10f, 10f);
+                    Shoot(barrel.transform.GetChild(0).gameObject);
+                }
+                if (source == "Grenade")
+                    Play.Do("swipe down", "wait 2", "aim 0 -35", "click");
+                WaitUntil(() => Sequence() != null, 20f);
+                Assert.Equal("DebrisKill", Sequence());
+                Assert.True(Vector3.Angle(Vector3.right, LevelManager.instance.actionPlayer.transform.forward) < 1f, source);
+            }
+            Play.NoErrors();
+        }
+
         // Executions --------------------------------------------------------------------------
 
         private static string PromptedSwipe()

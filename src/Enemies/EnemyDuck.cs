@@ -213,13 +213,12 @@ namespace Metro2.Enemies
 		{
 			// play debris action!
 			base.Attack();
-			// The kill sequence starts at the camera pose, with the rotation taken from the
-			// camera's local rotation.
+			// The kill sequence starts at the camera pose.
 			if (GlobalEventsAndFlags.instance.AttackEnabled)
 			{
 				GameObject emptyGO = new GameObject();
 				emptyGO.transform.position = LevelManager.instance.player.GetComponentInChildren<Camera>(true).transform.position;
-				emptyGO.transform.rotation = LevelManager.instance.player.GetComponentInChildren<Camera>(true).transform.localRotation;
+				emptyGO.transform.rotation = LevelManager.instance.player.GetComponentInChildren<Camera>(true).transform.rotation;
 
 				LevelManager.instance.playersHandler.SwitchToActionPlayer("DebrisKill", emptyGO.transform);
 			}

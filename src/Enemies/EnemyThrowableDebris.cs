@@ -44,7 +44,7 @@ namespace Metro2.Enemies
 			{
 				GameObject emptyGO = new GameObject();
 				emptyGO.transform.position = LevelManager.instance.player.GetComponentInChildren<Camera>(true).transform.position;
-				emptyGO.transform.rotation = LevelManager.instance.player.GetComponentInChildren<Camera>(true).transform.localRotation;
+				emptyGO.transform.rotation = LevelManager.instance.player.GetComponentInChildren<Camera>(true).transform.rotation;
 
 				LevelManager.instance.playersHandler.SwitchToActionPlayer("DebrisKill", emptyGO.transform);
 			}

@@ -115,7 +115,7 @@ namespace Metro2.Level
 				isActive = false;
 				var shootingPosition = new GameObject();
 				shootingPosition.transform.position = LevelManager.instance.player.GetComponentInChildren<Camera>(true).transform.position;
-				shootingPosition.transform.rotation = LevelManager.instance.player.GetComponentInChildren<Camera>(true).transform.localRotation;
+				shootingPosition.transform.rotation = LevelManager.instance.player.GetComponentInChildren<Camera>(true).transform.rotation;
 				LevelManager.instance.playersHandler.SwitchToActionPlayer("DebrisKill", shootingPosition.transform);
 			}
 		}
