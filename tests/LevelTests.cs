@@ -1,4 +1,6 @@
 using System.Text.RegularExpressions;
+using HutongGames.PlayMaker;
+using HutongGames.PlayMaker.Actions;
 using Metro2.Controller;
 using Metro2.Enemies;
 using Metro2.Example;
@@ -127,6 +129,33 @@ namespace Metro2.Tests
             Assert.Same(railSwitch.d2Node, railSwitch.baseNode.nextNode);
             Play.Do("wait 2.5");
             Assert.True(Play.Find<CarHandler>().transform.position.x > 1.5f);
+            Play.NoErrors();
+        }
+
+        [Fact]
+        public void ASecondTrolleyOnTheTrolleysTrackRidesItToTheEndEachTimeItsStateIsEntered()
+        {
+            Level(0);
+            Transform start = Play.Find<PathNode>(n => n.name == "TrolleyNode0").transform;
+            Vector3 end = Play.Find<PathNode>(n => n.name == "TrolleyNode1").transform.position;
+            GameObject trolley = new GameObject("SecondTrolley");
+            PlayMakerFSM fsm = trolley.AddComponent<PlayMakerFSM>();
+            pmcaPathTracker ride = new pmcaPathTracker { gameObject = new FsmOwnerDefault(), firstNode = start.gameObject, speed = 1.5f,
+                angularSpeed = 5f, trackPath = true, finishEvent = new FsmEvent("Stopped") };
+            fsm.On("Stopped", fsm.ExitState);
+            // Left twice on the way by another transition; then ridden to the end while the level's trolley, a second ahead,
+            // reaches it first; then ridden again.
+            foreach (bool leave in new[] { true, true, false, false })
+            {
+                trolley.transform.position = start.position;
+                ride.trackPath.Value = true;
+                fsm.RunState(ride);
+                Play.Do(leave ? "wait 0.5" : "wait 7");
+                if (leave)
+                    fsm.ExitState();
+                else
+                    Assert.True(Vector3.Distance(end, trolley.transform.position) < 0.1f && !fsm.StateRunning, "at " + trolley.transform.position);
+            }
             Play.NoErrors();
         }
 

@@ -14,6 +14,8 @@ namespace Metro2.Player
         public Transform handle2;
         public PathNode nextNode;
 
+        // Raised with the tracker that asked for the point as sender, so that only that tracker
+        // moves on when trackers share a node.
         public event EventHandler EndOfNode;
 
         public float length;
@@ -58,7 +60,7 @@ namespace Metro2.Player
 
 
         // Get the next point
-        public Vector3 GetNextPoint(Vector3 currentPoint)
+        public Vector3 GetNextPoint(Vector3 currentPoint, object tracker)
         {
             float shortestDist = Vector3.Distance(GetPoint(0), currentPoint);
 
@@ -76,11 +78,11 @@ namespace Metro2.Player
                         if (EndOfNode != null) {
                             // Subscribers may advance their current node from inside this event
                             // before the recursion into nextNode runs.
-                            EndOfNode(this, null);
+                            EndOfNode(tracker, null);
                         }
 
                         if(nextNode != null) {
-                            return nextNode.GetNextPoint(currentPoint);
+                            return nextNode.GetNextPoint(currentPoint, tracker);
                         }
 
                         // If there is no next node, return zero
@@ -94,7 +96,7 @@ namespace Metro2.Player
             }
 
             if(EndOfNode != null) {
-                EndOfNode(this, null);
+                EndOfNode(tracker, null);
             }
 
             // End of the path reached, return zero

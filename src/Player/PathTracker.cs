@@ -32,7 +32,7 @@ namespace Metro2.Player
             // NextNode relies on this subscription to advance currentNode when GetNextPoint
             // reaches the end of the segment.
             currentNode.EndOfNode += NextNode;
-            waypoint = currentNode.GetNextPoint(transform.position);
+            waypoint = currentNode.GetNextPoint(transform.position, this);
         }
 
 
@@ -46,6 +46,7 @@ namespace Metro2.Player
         // Set the next node after the end of the path is reach for the current node
         private void NextNode(object sender, EventArgs e)
         { 
+            if (!ReferenceEquals(sender, this)) { return; }
             // Unsubscribes first so the finished node stops driving this tracker, then subscribes
             // to the following node.
             currentNode.EndOfNode -= NextNode;
@@ -71,7 +72,7 @@ namespace Metro2.Player
             // margin, so MoveTowards never stops short mid-path. The endOfPath check ends the loop
             // when the last segment runs out.
             while (Vector3.Distance(transform.position, waypoint) <= moveDist * 1.1f && !endOfPath) {
-                waypoint = currentNode.GetNextPoint(waypoint);
+                waypoint = currentNode.GetNextPoint(waypoint, this);
             }
 
             if(endOfPath)
@@ -83,7 +84,7 @@ namespace Metro2.Player
                     transform.position = firstNode.transform.position;
                     currentNode = firstNode;
                     currentNode.EndOfNode += NextNode;
-                    waypoint = currentNode.GetNextPoint(transform.position);
+                    waypoint = currentNode.GetNextPoint(transform.position, this);
                 }
 
                 return;

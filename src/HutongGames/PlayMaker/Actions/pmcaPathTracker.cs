@@ -48,11 +48,12 @@ namespace HutongGames.PlayMaker.Actions
                 target = gameObjectTarget.transform;
             }
 
+            endOfPath = false;
             currentNode = firstNode.Value.GetComponent<PathNode>();
             // Each node raises EndOfNode when its points run out; the handler moves the
             // subscription along to the next node.
             currentNode.EndOfNode += NextNode;
-			waypoint = currentNode.GetNextPoint(target.position);
+			waypoint = currentNode.GetNextPoint(target.position, this);
 		}
 		
 		public override void OnUpdate()
@@ -62,11 +63,13 @@ namespace HutongGames.PlayMaker.Actions
 
         public override void OnExit()
         {
-
+            currentNode.EndOfNode -= NextNode;
         }
 
         void NextNode(object sender, EventArgs e)
         {
+            if (!ReferenceEquals(sender, this))
+                return;
             currentNode.EndOfNode -= NextNode;
             // endOfPath guards against finishing and sending finishEvent twice when the path ends
             // and trackPath is cleared together.
@@ -108,7 +111,7 @@ namespace HutongGames.PlayMaker.Actions
             // circles a point; GetNextPoint may raise EndOfNode and end the path inside this loop.
             while(Vector3.Distance(target.position, waypoint) <= moveStep *1.1f && !endOfPath)
             {
-                waypoint = currentNode.GetNextPoint(waypoint);
+                waypoint = currentNode.GetNextPoint(waypoint, this);
             }
             // The path can end during the waypoint loop, so no move is made after it.
             if (endOfPath)
