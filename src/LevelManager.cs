@@ -64,9 +64,11 @@ namespace Metro2 {
 
 			// Level progression data
 			if(createProgressionData) {
-				// A level with createProgressionData starts a fresh record with its secret count.
-				// Other levels expect one already in the scene and restore its weapons unless
-				// clearWeapons is set.
+				// A level with createProgressionData starts a fresh record with its secret count,
+				// in place of one a restart left. Other levels expect one already in the scene and
+				// restore its weapons unless clearWeapons is set.
+				LevelProgressionData kept = FindObjectOfType<LevelProgressionData>();
+				if(kept != null) Destroy(kept.gameObject);
 				GameObject dt = Instantiate(progressionData);
 				levelProgressionData = dt.GetComponent<LevelProgressionData>();
 				levelProgressionData.Init(currentLevel, secretCount);

@@ -259,6 +259,8 @@ namespace Metro2.Tests
             LevelManager.instance.RestartLevel();
             Play.Do("wait 0.1");
             Assert.Equal(1, Build.Get<LevelProgressionData>(LevelManager.instance, "levelProgressionData").secretFound);
+            // In place of the record the restart left, not beside it.
+            Assert.Single(Object.FindObjectsOfType<LevelProgressionData>());
             Play.NoErrors();
         }
 
