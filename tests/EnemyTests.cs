@@ -576,6 +576,20 @@ namespace Metro2.Tests
         }
 
         [Fact]
+        public void TheDuckHoversAboutItsBodysRestingOffset()
+        {
+            Play.Start("Level2");
+            EnemyDuck duck = Enemy<EnemyDuck>();
+            Transform hover = Build.Get<Transform>(duck, "duckObject");
+            hover.localPosition = new Vector3(0f, -1f, 0f);
+            Play.Do("wait 0.5");
+            WaitUntil(() => duck.nma.updatePosition, 4f);
+            Play.Do("wait 2");
+            Assert.True(Math.Abs(hover.localPosition.x) <= 0.5f && Math.Abs(hover.localPosition.y + 1f) <= 0.3f, "at " + hover.localPosition);
+            Play.NoErrors();
+        }
+
+        [Fact]
         public void ALostWingBringsTheDuckDownOnThatSide()
         {
             foreach (var (wing, death) in new[] { ("LeftWing", "Death1"), ("RightWing", "Death2") })

@@ -34,6 +34,7 @@ namespace Metro2.Enemies
 			// Hover offsets in Chase are applied to duckObject relative to this resting local
 			// position.
 			originalPosition = duckObject.localPosition;
+			desiredPosition = new Vector2(originalPosition.x, originalPosition.y);
 
 			// With no start point the drone is treated as already arrived and the agent drives
 			// movement at once.
@@ -183,12 +184,12 @@ namespace Metro2.Enemies
 				// movement within the given area
 				base.Chase();
 				
-				// A new hover target is picked within plus or minus flyDistanceFromCenter once the
-				// current one is within 0.1 units.
+				// A new hover target is picked within plus or minus flyDistanceFromCenter of the
+				// resting position once the current one is within 0.1 units.
 				if (Vector2.Distance(desiredPosition, new Vector2(duckObject.localPosition.x, duckObject.localPosition.y)) < 0.1f)
 				{
-					desiredPosition = new Vector2(Random.Range(-flyDistanceFromCenter.x, flyDistanceFromCenter.x),
-													Random.Range(-flyDistanceFromCenter.y, flyDistanceFromCenter.y));
+					desiredPosition = new Vector2(originalPosition.x + Random.Range(-flyDistanceFromCenter.x, flyDistanceFromCenter.x),
+													originalPosition.y + Random.Range(-flyDistanceFromCenter.y, flyDistanceFromCenter.y));
 				}
 					
 				// Hovering is slow at 0.3 units per second and leaves the local z unchanged.
