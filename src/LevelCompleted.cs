@@ -180,9 +180,9 @@ namespace Metro2
 
         private void Update()
         {
-           // Before Start runs, or when no progression data is found, these fields are null rather
-           // than empty, so this check does not stop input in that case.
-           if(currentLevel == string.Empty || nextLevel == string.Empty)
+           // Before Start runs, or when no progression data is found, these fields are null, and
+           // input waits.
+           if(string.IsNullOrEmpty(currentLevel) || string.IsNullOrEmpty(nextLevel))
             {
                 return;
             }

@@ -98,7 +98,7 @@ namespace Metro2 {
         }
 
         void Update() {
-            if(currentLevel == string.Empty) return;
+            if(string.IsNullOrEmpty(currentLevel)) return;
             UpdateController();
             UpdatePointer();
             UpdateClick();

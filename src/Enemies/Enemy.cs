@@ -335,9 +335,9 @@ namespace Metro2.Enemies {
                 localRotation = Quaternion.FromToRotation(transform.GetChild(0).up, transform.GetChild(0).InverseTransformDirection(hit.normal));
                 localRotation = Quaternion.Euler(localRotation.eulerAngles.x, 0, 0);
             }
-            // The lerp factor grows with total play time, so alignment gets stiffer the longer the
-            // game runs. At Time.time 500 with alignRotSpeed 1, the factor is 1 (instant).
-            transform.GetChild(0).localRotation = Quaternion.Lerp(transform.GetChild(0).localRotation, localRotation, Time.time * 0.002f * alignRotSpeed);
+            // The lerp factor is the frame time times alignRotSpeed, so the easing keeps the same
+            // pace all game long.
+            transform.GetChild(0).localRotation = Quaternion.Lerp(transform.GetChild(0).localRotation, localRotation, Time.deltaTime * alignRotSpeed);
         }
 
         /// <summary>

@@ -42,8 +42,8 @@ namespace Metro2.Player
             Gizmos.color = gizmoColor;
 
             Gizmos.DrawWireSphere(transform.position, 0.2f);
-            Gizmos.DrawWireSphere(handle1.position, 0.1f);
-            Gizmos.DrawWireSphere(handle2.position, 0.1f);
+            if(handle1 != null) Gizmos.DrawWireSphere(handle1.position, 0.1f);
+            if(handle2 != null) Gizmos.DrawWireSphere(handle2.position, 0.1f);
 
             // Without nextNode, GetPoint has no curve to return, so only the markers are drawn.
             if(handle1 == null || handle2 == null || nextNode == null) { return; }
@@ -107,10 +107,16 @@ namespace Metro2.Player
         public float GetLength()
         {
             Vector3 prevPoint = GetPoint(0f);
-           
-            Vector3 nextpoint = GetPoint(resolution);
+            float pathLength = 0f;
 
-            return Vector3.Distance(prevPoint, nextpoint) * (1f / resolution);
+            for(float t = resolution; t < 1f + resolution; t += resolution)
+            {
+                Vector3 nextpoint = GetPoint(t);
+                pathLength += Vector3.Distance(prevPoint, nextpoint);
+                prevPoint = nextpoint;
+            }
+
+            return pathLength;
         }
 
         // Return the point on the path
