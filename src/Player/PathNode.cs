@@ -14,6 +14,8 @@ namespace Metro2.Player
         public Transform handle2;
         public PathNode nextNode;
 
+        // Raised with the tracker that asked for the point as sender, so that only that tracker
+        // moves on when trackers share a node.
         public event EventHandler EndOfNode;
 
         public float length;
@@ -40,8 +42,8 @@ namespace Metro2.Player
             Gizmos.color = gizmoColor;
 
             Gizmos.DrawWireSphere(transform.position, 0.2f);
-            Gizmos.DrawWireSphere(handle1.position, 0.1f);
-            Gizmos.DrawWireSphere(handle2.position, 0.1f);
+            if(handle1 != null) Gizmos.DrawWireSphere(handle1.position, 0.1f);
+            if(handle2 != null) Gizmos.DrawWireSphere(handle2.position, 0.1f);
 
             // Without nextNode, GetPoint has no curve to return, so only the markers are drawn.
             if(handle1 == null || handle2 == null || nextNode == null) { return; }
@@ -58,7 +60,7 @@ namespace Metro2.Player
 
 
         // Get the next point
-        public Vector3 GetNextPoint(Vector3 currentPoint)
+        public Vector3 GetNextPoint(Vector3 currentPoint, object tracker)
         {
             float shortestDist = Vector3.Distance(GetPoint(0), currentPoint);
 
@@ -76,11 +78,11 @@ namespace Metro2.Player
                         if (EndOfNode != null) {
                             // Subscribers may advance their current node from inside this event
                             // before the recursion into nextNode runs.
-                            EndOfNode(this, null);
+                            EndOfNode(tracker, null);
                         }
 
                         if(nextNode != null) {
-                            return nextNode.GetNextPoint(currentPoint);
+                            return nextNode.GetNextPoint(currentPoint, tracker);
                         }
 
                         // If there is no next node, return zero
@@ -94,7 +96,7 @@ namespace Metro2.Player
             }
 
             if(EndOfNode != null) {
-                EndOfNode(this, null);
+                EndOfNode(tracker, null);
             }
 
             // End of the path reached, return zero
@@ -105,10 +107,16 @@ namespace Metro2.Player
         public float GetLength()
         {
             Vector3 prevPoint = GetPoint(0f);
-           
-            Vector3 nextpoint = GetPoint(resolution);
+            float pathLength = 0f;
 
-            return Vector3.Distance(prevPoint, nextpoint) * (1f / resolution);
+            for(float t = resolution; t < 1f + resolution; t += resolution)
+            {
+                Vector3 nextpoint = GetPoint(t);
+                pathLength += Vector3.Distance(prevPoint, nextpoint);
+                prevPoint = nextpoint;
+            }
+
+            return pathLength;
         }
 
         // Return the point on the path
