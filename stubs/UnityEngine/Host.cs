@@ -324,7 +324,7 @@ namespace UnityEngine
                 else if (c is MonoBehaviour mb)
                 {
                     Disable(mb);
-                    coroutines.RemoveAll(co => co.owner == mb);
+                    StopCoroutines(mb);
                 }
             }
             foreach (Transform child in go.transform.children.ToArray())
@@ -359,7 +359,7 @@ namespace UnityEngine
                     Disable(mb);
                     if (mb.awoken)
                         Call(mb, "OnDestroy");
-                    coroutines.RemoveAll(co => co.owner == mb);
+                    StopCoroutines(mb);
                     invokes.RemoveAll(i => i.target == mb);
                 }
                 c.destroyed = true;
@@ -383,7 +383,7 @@ namespace UnityEngine
                 c.destroyed = true;
                 if (c is MonoBehaviour mb)
                 {
-                    coroutines.RemoveAll(co => co.owner == mb);
+                    StopCoroutines(mb);
                     invokes.RemoveAll(i => i.target == mb);
                 }
             }
