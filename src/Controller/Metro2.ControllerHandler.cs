@@ -69,7 +69,7 @@ namespace Metro2.Controller
         public List<GameObject> daydreamLControllerElements;
         public List<GameObject> daydreamRControllerElements;
         /// <summary>
-        /// Inspector field only. None of the shown code reads or writes it.
+        /// Inspector field only. Nothing in the project reads or writes it.
         /// </summary>
         [Header("Debug")] public ControllerType newController;
         /// <summary>
@@ -85,7 +85,7 @@ namespace Metro2.Controller
 
 
         /// <summary>
-        /// Not called from the shown code. It mirrors Update but always subscribes with init true,
+        /// Not called anywhere. It mirrors Update but always subscribes with init true,
         /// so it never unsubscribes a previous device first.
         /// </summary>
         private void Init()
