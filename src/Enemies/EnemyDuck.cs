@@ -225,7 +225,7 @@ namespace Metro2.Enemies
 			}
 
 			// The drone always blows itself up on attack, whether or not the kill sequence ran.
-			GameObject explosion = Instantiate(destroyExplosion, transform.position + new Vector3(0, nma.height / 3, 0), Quaternion.identity) as GameObject;
+			GameObject explosion = Instantiate(destroyExplosion, transform.position + new Vector3(0, nma.height / 3, 0), Quaternion.identity);
 			Destroy(explosion, 2);
 			Destroy(gameObject);
 		}

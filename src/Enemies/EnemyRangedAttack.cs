@@ -29,7 +29,7 @@ namespace Metro2.Enemies
 
 		public void Explode()
 		{
-			GameObject myExplosion = Instantiate(explosion, transform.position, Quaternion.identity) as GameObject;
+			GameObject myExplosion = Instantiate(explosion, transform.position, Quaternion.identity);
 			Destroy(myExplosion, 2);
 			gameObject.SetActive(false);
 		}
@@ -39,7 +39,7 @@ namespace Metro2.Enemies
 			Transform playerTransform = LevelManager.instance.player.transform;
 			if (throwablePrefab != null && playerTransform != null)
 			{
-				GameObject throwable = Instantiate(throwablePrefab, transform.position, transform.rotation) as GameObject;
+				GameObject throwable = Instantiate(throwablePrefab, transform.position, transform.rotation);
 				Rigidbody throwableRigidbody = throwable.GetComponent<Rigidbody>();
 				if (throwableRigidbody != null)
 					throwableRigidbody.AddForce((new Vector3(playerTransform.position.x + Random.Range(-1.0f, 1.0f),

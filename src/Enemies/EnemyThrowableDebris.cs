@@ -28,7 +28,7 @@ namespace Metro2.Enemies
 		{
 			if (explosion != null)
 			{
-				GameObject myExplosion = Instantiate(explosion, transform.position, Quaternion.identity) as GameObject;
+				GameObject myExplosion = Instantiate(explosion, transform.position, Quaternion.identity);
 				Destroy(myExplosion, 2);
 			}
 			Destroy (gameObject);
@@ -51,7 +51,7 @@ namespace Metro2.Enemies
 
 			if (explosion != null)
 			{
-				GameObject myExplosion = Instantiate(explosion, transform.position, Quaternion.identity) as GameObject;
+				GameObject myExplosion = Instantiate(explosion, transform.position, Quaternion.identity);
 				Destroy(myExplosion, 2);
 			}
 			Destroy(gameObject);

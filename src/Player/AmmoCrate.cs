@@ -81,9 +81,9 @@ namespace Metro2.Player
 
 			if (destructionEffect != null)
 			{
-				GameObject des = Instantiate(destructionEffect, transform.position, Quaternion.identity) as GameObject;
+				GameObject effect = Instantiate(destructionEffect, transform.position, Quaternion.identity);
 				// The effect is removed after 2 seconds independently of the crate.
-				Destroy(des, 2f);
+				Destroy(effect, 2f);
 			}
 
 			// Destroy
