@@ -22,8 +22,6 @@ public class FPSCounter : MonoBehaviour
         deltaTime += (Time.deltaTime - deltaTime) * 0.1f;
         float msec = deltaTime * 1000.0f;
         float fps = 1.0f / deltaTime;
-        string text1;
-        text1 = string.Format("{0:0.0} ms ({1:0.} fps)", msec, fps);
-        text.text = text1;
+        text.text = string.Format("{0:0.0} ms ({1:0.} fps)", msec, fps);
     }
 }

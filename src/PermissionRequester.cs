@@ -160,9 +160,7 @@ namespace Metro2
             context = activity.Call<AndroidJavaObject>("getApplicationContext");
             
             AndroidJavaObject doomsdayClassObj = new AndroidJavaObject("com.androidhelper.dalbenix.androidapphelperplugin.AppPlugin");
-            var file = doomsdayClassObj.CallStatic<bool>("CheckExpansionFile", context, bundlerVersionCode);
-
-            return file;
+            return doomsdayClassObj.CallStatic<bool>("CheckExpansionFile", context, bundlerVersionCode);
         }
 
         /// <summary>
