@@ -417,15 +417,15 @@ namespace Metro2
             // starting the new source from silence.
             float newVolume = newSource.volume;
             newSource.volume = 0;
-            float rate1 = currentSource.volume / length;
-            float rate2 = newVolume / length;
+            float fadeOutRate = currentSource.volume / length;
+            float fadeInRate = newVolume / length;
 
             // The loop ends once the old source reaches zero and the new one its volume; a length
             // of zero gives an infinite rate.
             while (currentSource.volume > 0 || newSource.volume < newVolume)
             {
-                currentSource.volume -= rate1 * Time.fixedDeltaTime;
-                newSource.volume += rate2 * Time.fixedDeltaTime;
+                currentSource.volume -= fadeOutRate * Time.fixedDeltaTime;
+                newSource.volume += fadeInRate * Time.fixedDeltaTime;
 
                 yield return new WaitForFixedUpdate();
             }

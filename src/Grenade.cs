@@ -131,15 +131,15 @@ namespace Metro2
 			{
 				exploded = true;
 				rb.isKinematic = true;
-				TrailRenderer component = GetComponent<TrailRenderer>();
-				if (component != null)
+				TrailRenderer trailRenderer = GetComponent<TrailRenderer>();
+				if (trailRenderer != null)
 				{
-					component.Clear();
+					trailRenderer.Clear();
 				}
 				if (explosionEffect != null)
 				{
-					GameObject gameObject = PoolManager.instance.InstantiateObject(explosionEffect, base.transform.position, Quaternion.identity);
-					PoolManager.instance.DestroyObject(gameObject, explosionLifetime);
+					GameObject explosion = PoolManager.instance.InstantiateObject(explosionEffect, base.transform.position, Quaternion.identity);
+					PoolManager.instance.DestroyObject(explosion, explosionLifetime);
 				}
 				AudioHandler.instance.PlayOneShot(explosionAudioEffect, base.gameObject);
 				GlobalEventsAndFlags.instance.ExplosionHappened(new ExplosionArgs(range, base.transform));
@@ -160,10 +160,10 @@ namespace Metro2
 					// Hitting the player ends the explosion at once and switches to the
 					// "DebrisKill" action player, positioned at the player camera.
 					sphereCollider.enabled = false;
-					GameObject gameObject2 = new GameObject();
-					gameObject2.transform.position = LevelManager.instance.player.GetComponentInChildren<Camera>(true).transform.position;
-					gameObject2.transform.rotation = LevelManager.instance.player.GetComponentInChildren<Camera>(true).transform.rotation;
-					LevelManager.instance.playersHandler.SwitchToActionPlayer("DebrisKill", gameObject2.transform);
+					GameObject shootingPosition = new GameObject();
+					shootingPosition.transform.position = LevelManager.instance.player.GetComponentInChildren<Camera>(true).transform.position;
+					shootingPosition.transform.rotation = LevelManager.instance.player.GetComponentInChildren<Camera>(true).transform.rotation;
+					LevelManager.instance.playersHandler.SwitchToActionPlayer("DebrisKill", shootingPosition.transform);
 				}
 			}
 		}

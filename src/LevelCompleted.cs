@@ -474,10 +474,10 @@ namespace Metro2
 
         private void LoadLevel()
         {
-            TypewriterTextAnimator t = FindObjectOfType<TypewriterTextAnimator>();
-            if (t != null)
+            TypewriterTextAnimator loadingText = FindObjectOfType<TypewriterTextAnimator>();
+            if (loadingText != null)
             {
-                t.PlayAnimation();
+                loadingText.PlayAnimation();
             }
             // Loading priority is raised only during the transition and lowered again after
             // activation.

@@ -69,8 +69,8 @@ namespace Metro2 {
 				// restore its weapons unless clearWeapons is set.
 				LevelProgressionData kept = FindObjectOfType<LevelProgressionData>();
 				if(kept != null) Destroy(kept.gameObject);
-				GameObject dt = Instantiate(progressionData);
-				levelProgressionData = dt.GetComponent<LevelProgressionData>();
+				GameObject progressionDataObject = Instantiate(progressionData);
+				levelProgressionData = progressionDataObject.GetComponent<LevelProgressionData>();
 				levelProgressionData.Init(currentLevel, secretCount);
 			} else {
 				levelProgressionData = FindObjectOfType<LevelProgressionData>();
