@@ -51,11 +51,11 @@ namespace Metro2 {
         }
 
         void SHAddPointLight(Vector3 probePosition, Vector3 position, float range, Color color, float intensity, ref SphericalHarmonicsL2 sh) {
-            Vector3 a = position - probePosition;
+            Vector3 toLight = position - probePosition;
             // Attenuation is 1 at the light and 0.5 at a fifth of the range; at full range it is
             // 1/26, about 0.04.
-            float attenuation = 1.0f / (1.0f + 25.0f * a.sqrMagnitude / (range * range));
-            sh.AddDirectionalLight(a.normalized, color, intensity * attenuation);
+            float attenuation = 1.0f / (1.0f + 25.0f * toLight.sqrMagnitude / (range * range));
+            sh.AddDirectionalLight(toLight.normalized, color, intensity * attenuation);
         }
     }
 }

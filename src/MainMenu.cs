@@ -64,8 +64,8 @@ namespace Metro2 {
 			// fade-in rather than a jump in sound.
 			AudioListener.volume = 0.0f;
 			StartCoroutine(this.SetGameVolume(1.0f, 2.0f));
-			ScreenOverlayHandler img = Object.FindObjectOfType<ScreenOverlayHandler>();
-			img.FadeScreen("FadeIn");
+			ScreenOverlayHandler screenOverlay = Object.FindObjectOfType<ScreenOverlayHandler>();
+			screenOverlay.FadeScreen("FadeIn");
 			// Items are gathered once here, so any MenuItem created later is never highlighted or
 			// clicked.
 			this.menuItems = FindObjectsOfType<MenuItem>().ToList();
@@ -350,13 +350,13 @@ namespace Metro2 {
 				return;
 			}
 
-			ScreenOverlayHandler img = Object.FindObjectOfType<ScreenOverlayHandler>();
+			ScreenOverlayHandler screenOverlay = Object.FindObjectOfType<ScreenOverlayHandler>();
 
 			switch (menuItem.itemName) {
 				case "Play":
 					this.audioSource.PlayOneShot(this.menuSelectSound);
 					this.nextScene = this.levelList[this.currentLevel];
-					img.FadeScreen("FadeOut");
+					screenOverlay.FadeScreen("FadeOut");
 					this.loading = true;
 					// The one-second delay lets the fade-out finish before loading starts.
 					this.Invoke("LoadLevel", 1.0f);

@@ -34,13 +34,13 @@ namespace Metro2
                     var main = leftFootEmitter.main;
                     // Degrees to radians: a 90° yaw gives about 1.5708, which aligns the print
                     // with the heading.
-                    main.startRotation = 0.017453292f * transform.rotation.eulerAngles.y;
+                    main.startRotation = Mathf.Deg2Rad * transform.rotation.eulerAngles.y;
                     leftFootEmitter.Emit(1);
                 }
                 else
                 {
                     var main = rightFootEmitter.main;
-                    main.startRotation = 0.017453292f * transform.rotation.eulerAngles.y;
+                    main.startRotation = Mathf.Deg2Rad * transform.rotation.eulerAngles.y;
                     rightFootEmitter.Emit(1);
                 }
 

@@ -111,9 +111,9 @@ namespace Metro2
                 {
                     requireRestart = false;
                    
-                    ScreenOverlayHandler soh = FindObjectOfType<ScreenOverlayHandler>();
-                    if (soh != null)
-                        soh.FadeScreen("FadeOut");
+                    ScreenOverlayHandler screenOverlay = FindObjectOfType<ScreenOverlayHandler>();
+                    if (screenOverlay != null)
+                        screenOverlay.FadeScreen("FadeOut");
                     else
                         Camera.main.gameObject.SendMessage("FadeOut", SendMessageOptions.DontRequireReceiver);
 

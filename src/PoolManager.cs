@@ -103,9 +103,9 @@ namespace Metro2
         {
             if(disablePool)
             {
-                var obj2 = Instantiate(prefab, position, rotation);
-                obj2.transform.parent = parent;
-                return obj2;
+                var newObject = Instantiate(prefab, position, rotation);
+                newObject.transform.parent = parent;
+                return newObject;
             }
 
             // Pools are matched by prefab reference. A prefab without a pool is instantiated
@@ -122,9 +122,9 @@ namespace Metro2
                 // DestroyObject destroys it instead of recycling it.
                 if (obj == null)
                 {
-                    var obj2 = Instantiate(prefab, position, rotation);
-                    obj2.transform.parent = parent;
-                    return obj2;
+                    var newObject = Instantiate(prefab, position, rotation);
+                    newObject.transform.parent = parent;
+                    return newObject;
                 }
                 else
                 {
@@ -138,9 +138,9 @@ namespace Metro2
                 }
             }
 
-            var obj1 = Instantiate(prefab, position, rotation);
-            obj1.transform.parent = parent;
-            return obj1;
+            var unpooledObject = Instantiate(prefab, position, rotation);
+            unpooledObject.transform.parent = parent;
+            return unpooledObject;
         }
 
         public void DestroyObject(GameObject gameObject)

@@ -50,8 +50,8 @@ namespace Metro2.Level
             // other stored text.
             if (ppVarName != string.Empty)
             {
-                var f = bool.Parse(PlayerPrefs.GetString(ppVarName, bool.FalseString));
-                if (f)
+                var found = bool.Parse(PlayerPrefs.GetString(ppVarName, bool.FalseString));
+                if (found)
                 {
                     // A secret found in an earlier session counts at level start, and counted
                     // stops the shot from counting it a second time.

@@ -106,11 +106,11 @@ namespace Metro2.Level
 
 		//--------------------------------------------------------------------------------------------------------------------------------------------
 
-		public void RemotedTriggerEnter(GameObject gameObject)
+		public void RemotedTriggerEnter(GameObject other)
 		{
 			// Called by a RemotedTrigger. Clearing isActive makes the kill sequence start only
 			// once and stops the Update toggling.
-			if(gameObject.tag == "Player" && isActive)
+			if(other.tag == "Player" && isActive)
 			{
 				isActive = false;
 				var shootingPosition = new GameObject();

@@ -22,14 +22,14 @@ namespace Metro2.Level
         private PathNode currentNode;
 
         private float timer;
-        private bool isActvie;
+        private bool isActive;
 
         //--------------------------------------------------------------------------------------------------------------------------------------------
 
         // Use this for initialization
         private void Start()
         {
-            isActvie = true;
+            isActive = true;
             // Assumes baseNode starts out leading to d1Node, so the first shot sets d2Node.
             currentNode = d1Node;
         }
@@ -46,7 +46,7 @@ namespace Metro2.Level
 
         public void ProjectileImpact(ProjectileImpactProperties impact)
         {
-            if(timer > Time.time || !isActvie)
+            if(timer > Time.time || !isActive)
             {
                 return;
             }
@@ -69,7 +69,7 @@ namespace Metro2.Level
 
         public void RemotedTriggerEnter(GameObject other)
         {
-            if(!isActvie)
+            if(!isActive)
             {
                 return;
             }
@@ -77,7 +77,7 @@ namespace Metro2.Level
             if (other.tag == "Player")
             {
                 // Locks the switch permanently.
-                isActvie = false;
+                isActive = false;
             }
         }
     }

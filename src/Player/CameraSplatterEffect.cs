@@ -39,11 +39,11 @@ namespace Metro2.Player
 			// Checked when the splatter fires, after the delay, not when the object was enabled.
 			if (Vector3.Distance(cam.transform.position, transform.position) <= distance)
 			{
-				ScreenOverlayHandler soh = cam.GetComponent<ScreenOverlayHandler>();
+				ScreenOverlayHandler screenOverlay = cam.GetComponent<ScreenOverlayHandler>();
 				
-				if (soh != null)
+				if (screenOverlay != null)
 				{
-					soh.FadeScreen(effectName);
+					screenOverlay.FadeScreen(effectName);
 				}
 			}
 		}
