@@ -140,8 +140,8 @@ namespace Metro2.Enemies {
         private void Explode() {
             // The explosion is raised by a third of the agent height so it appears at body level
             // rather than at the feet.
-            GameObject de = PoolManager.instance.InstantiateObject(destroyExplosion, transform.position + new Vector3(0, nma.height / 3, 0), Quaternion.identity, null);
-            PoolManager.instance.DestroyObject(de, 2f);
+            GameObject explosion = PoolManager.instance.InstantiateObject(destroyExplosion, transform.position + new Vector3(0, nma.height / 3, 0), Quaternion.identity, null);
+            PoolManager.instance.DestroyObject(explosion, 2f);
             Destroy(gameObject);
         }
 

@@ -229,8 +229,8 @@ namespace Metro2.Player
 			{
 				return false;
 			}
-			EnemyDamageModel component = enemy.GetComponent<EnemyDamageModel>();
-			if (component != null && component.GetAvailableExecutions().Count > 0)
+			EnemyDamageModel damageModel = enemy.GetComponent<EnemyDamageModel>();
+			if (damageModel != null && damageModel.GetAvailableExecutions().Count > 0)
 			{
 				return true;
 			}

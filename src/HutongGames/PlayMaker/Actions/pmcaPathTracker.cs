@@ -104,7 +104,7 @@ namespace HutongGames.PlayMaker.Actions
 
             // Holds the position from before this frame's move; the new heading is the move
             // direction.
-            Vector3 dir = target.position;
+            Vector3 previousPosition = target.position;
             
             float moveStep = speed.Value * Time.deltaTime;
             // Advances past every waypoint within 1.1 steps, so fast movement never overshoots and
@@ -117,7 +117,7 @@ namespace HutongGames.PlayMaker.Actions
             if (endOfPath)
                 return;
             target.position = Vector3.MoveTowards(target.position, waypoint, moveStep);
-            target.rotation = Quaternion.Lerp(target.rotation, Quaternion.LookRotation(target.position - dir), Time.deltaTime * angularSpeed.Value);
+            target.rotation = Quaternion.Lerp(target.rotation, Quaternion.LookRotation(target.position - previousPosition), Time.deltaTime * angularSpeed.Value);
         }
 	}
 }
