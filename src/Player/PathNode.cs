@@ -103,7 +103,7 @@ namespace Metro2.Player
             return Vector3.zero;
         }
 
-        // Retrive the length of the bezerian path
+        // Retrive the length of the Bezier path
         public float GetLength()
         {
             Vector3 prevPoint = GetPoint(0f);

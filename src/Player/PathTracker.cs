@@ -59,7 +59,7 @@ namespace Metro2.Player
             }
         }
 
-        // Move using the bezerian path
+        // Move using the Bezier path
         private void TrackPath()
         {
             if (trackPath == false || endOfPath) { return; }

@@ -79,7 +79,7 @@ namespace Metro2.Player {
         }
 
         /// <summary>
-        /// Leaves the object at the destination; FinishOneByOneReloadAnimationFinish brings it
+        /// Leaves the object at the destination; FinishOneByOneReloadAnimator brings it
         /// back.
         /// </summary>
         private System.Collections.IEnumerator OneByOneReloadAnimationStart() {
